@@ -14,7 +14,7 @@ namespace NorvaDor
     ///  Lobby   – a public countdown (LobbySeconds) for more players
     ///  Playing – hit / stand per player with a public clock
     /// </summary>
-    public class BlackjackTable : CasinoTableBase
+    public partial class BlackjackTable : CasinoTableBase
     {
         /// <summary>
         /// Seat angles in degrees around the table. BlackjackTableModel repeats the same values for

@@ -16,7 +16,7 @@ namespace NorvaDor
     /// every hand still open stands, so nobody can hold the table up. Once nobody is playing
     /// the next seat to join starts the next deal.
     /// </summary>
-    public class BlackjackTable : CasinoTableBase
+    public partial class BlackjackTable : CasinoTableBase
     {
         // Synced ZDO values.
         private const string KeyPhase = "bj_phase";

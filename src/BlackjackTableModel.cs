@@ -47,7 +47,7 @@ namespace NorvaDor
             const float H = 1.2f, K = 0.45f, D = 0.14f;     // outer semi-axes, overhang depth
             List<Vector2> outer = TableModelKit.DOutline(H, K, D, 72, 10);
 
-            var felts = TableModelKit.Cap(outer, TopY, top: true,
+            var felts = TableModelKit.Cap(outer, TopY, up: true,
                 new Vector2(-H, -H), new Vector2(H, K));
             TableModelKit.MeshPart(root, "Felt", felts, felt);
 
@@ -58,7 +58,7 @@ namespace NorvaDor
             TableModelKit.MeshPart(root, "Apron", apron, oakDark);
             // Closes the bottom of the apron at its lower edge, 0.66, facing down. Its bounds are
             // one unit wider on every side than the felt's.
-            var under = TableModelKit.Cap(apronE, 0.66f, top: false,
+            var under = TableModelKit.Cap(apronE, 0.66f, up: false,
                 new Vector2(-(H + 1f), -(H + 1f)), new Vector2(H + 1f, K + 1f));
             TableModelKit.MeshPart(root, "Underside", under, oakDark);
 

@@ -7,7 +7,7 @@ namespace NorvaDor
     // Build-menu decorations for the casino: a hanging sign, a lantern post, a rope
     // barrier, a chandelier, the cashier's cage, the bar with its video-poker machines,
     // the cigar lounge and a carpet runner. Every model is made of simple parts.
-    public static class CasinoDecor
+    public static partial class CasinoDecor
     {
         // Shared materials, made once.
         private static Material oak, oakDark, iron, gold, red, blue, bronze, velvet;

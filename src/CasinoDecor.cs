@@ -19,7 +19,7 @@ namespace NorvaDor
     /// The casino's decorative build pieces, styled as wood, iron and gold so
     /// they sit inside a medieval town.
     /// </summary>
-    public static class CasinoDecor
+    public static partial class CasinoDecor
     {
         /// <summary>
         /// Shared materials, filled once by Materials() and then reused by every builder and by
@@ -1694,6 +1694,101 @@ namespace NorvaDor
             box.transform.localPosition = centre;
             box.transform.localRotation = rotation;
             box.AddComponent<BoxCollider>().size = size;
+        }
+
+        // -----------------------------------------------------------------
+        //  Gaming pavilion
+        // -----------------------------------------------------------------
+
+        /// <summary>
+        /// A red canopy on six posts over a 12 by 6 plank floor. The parts PavilionJoins looks
+        /// for carry its names: six bays, each a beam with its valance, two plaques, the roof
+        /// parts and the storey deck, which starts hidden.
+        /// </summary>
+        public static void BuildPavilion(GameObject prefab)
+        {
+            TableModelKit.Strip(prefab);
+            TableModelKit.RemoveSnapPoints(prefab);
+            Materials();
+            Transform root = TableModelKit.Root(prefab, "PavilionVisual");
+            const float halfW = 6.06f, halfD = 3.06f, rise = 1.35f;
+            float storey = PavilionJoins.Storey;
+            Vector3 floor = new Vector3(2f * halfW, 0.06f, 2f * halfD);
+
+            TableModelKit.Part(root, "Floor", PrimitiveType.Cube, new Vector3(0f, 0.03f, 0f), floor, Vector3.zero, oak);
+            TableModelKit.AddBox(root, "ColliderFloor", new Vector3(0f, 0.03f, 0f), floor);
+
+            // The posts stand at the corners and halfway along the long sides, where the doors
+            // and walls snap, at the foot and at door height.
+            foreach (float x in new[] { -6f, 0f, 6f })
+            {
+                foreach (float z in new[] { -3f, 3f })
+                {
+                    Vector3 post = new Vector3(0.24f, storey, 0.24f);
+                    TableModelKit.Part(root, "Post", PrimitiveType.Cube, new Vector3(x, storey / 2f, z), post, Vector3.zero, oakDark);
+                    TableModelKit.Part(root, "PostCap", PrimitiveType.Sphere, new Vector3(x, storey + 0.1f, z), Vector3.one * 0.3f, Quaternion.identity, gold);
+                    TableModelKit.AddBox(root, "ColliderPost", new Vector3(x, storey / 2f, z), post);
+                    GroundFootings.Add(root, new Vector3(x, 0f, z), 0.3f, 0.3f, oakDark);
+                    TableModelKit.SnapPoint(prefab, new Vector3(x, 0f, z));
+                    TableModelKit.SnapPoint(prefab, new Vector3(x, CasinoDoorModel.Tall, z));
+                }
+            }
+
+            // Bays 0 to 3 run along the long sides, 4 and 5 across the ends.
+            Vector3[] middles =
+            {
+                new Vector3(-3f, 0f, 3f), new Vector3(3f, 0f, 3f),
+                new Vector3(-3f, 0f, -3f), new Vector3(3f, 0f, -3f),
+                new Vector3(-6f, 0f, 0f), new Vector3(6f, 0f, 0f)
+            };
+            for (int i = 0; i < PavilionJoins.Bays; i++)
+            {
+                bool alongX = i < 4;
+                Transform bay = TableModelKit.Group(root, PavilionJoins.BayName + i);
+                bay.localPosition = middles[i];
+                TableModelKit.Part(bay, "Beam", PrimitiveType.Cube, new Vector3(0f, storey - PavilionJoins.BeamDepth / 2f, 0f),
+                    alongX ? new Vector3(6f, PavilionJoins.BeamDepth, 0.2f) : new Vector3(0.2f, PavilionJoins.BeamDepth, 6f), Vector3.zero, oakDark);
+                TableModelKit.Part(bay, "Valance", PrimitiveType.Cube, new Vector3(0f, storey - PavilionJoins.BeamDepth - 0.2f, 0f),
+                    alongX ? new Vector3(5.76f, 0.4f, 0.04f) : new Vector3(0.04f, 0.4f, 5.76f), Vector3.zero, velvet);
+            }
+            // Plaque 0 over the front bays, plaque 1 over the back.
+            for (int i = 0; i < 2; i++)
+            {
+                TableModelKit.Part(root, PavilionJoins.PlaqueName + i, PrimitiveType.Cube,
+                    new Vector3(0f, storey + 0.35f, i == 0 ? halfD : -halfD), new Vector3(1.6f, 0.5f, 0.06f), Vector3.zero, gold);
+            }
+
+            // The canopy: two slopes from the eaves up to a ridge pole along the length.
+            float slope = Mathf.Atan2(rise, halfD) * Mathf.Rad2Deg;
+            float run = Mathf.Sqrt(halfD * halfD + rise * rise);
+            foreach (float side in new[] { -1f, 1f })
+            {
+                TableModelKit.Part(root, "Canopy", PrimitiveType.Cube, new Vector3(0f, storey + rise / 2f, side * halfD / 2f),
+                    new Vector3(2f * halfW + 0.3f, 0.04f, run), new Vector3(side * slope, 0f, 0f), red);
+                TableModelKit.Part(root, "RidgeEnd", PrimitiveType.Sphere, new Vector3(side * (halfW + 0.15f), storey + rise, 0f),
+                    Vector3.one * 0.22f, Quaternion.identity, gold);
+            }
+            TableModelKit.Part(root, "RidgePole", PrimitiveType.Cylinder, new Vector3(0f, storey + rise, 0f),
+                new Vector3(0.12f, halfW + 0.15f, 0.12f), new Vector3(0f, 0f, 90f), oakDark);
+            TableModelKit.AddBox(root, "ColliderCanopy", new Vector3(0f, storey + rise / 2f, 0f), new Vector3(2f * halfW, rise, 2f * halfD));
+
+            Transform deck = TableModelKit.Group(root, PavilionJoins.DeckName);
+            TableModelKit.Part(deck, "DeckBoards", PrimitiveType.Cube, new Vector3(0f, storey - 0.03f, 0f), floor, Vector3.zero, oak);
+            TableModelKit.AddBox(deck, "ColliderDeck", new Vector3(0f, storey - 0.03f, 0f), floor);
+            deck.gameObject.SetActive(false);
+
+            // Velvet drapes hang from the long edges of the floor to the ground below.
+            foreach (float z in new[] { -halfD, halfD })
+            {
+                GroundFootings.AddDrape(root, new Vector3(0f, 0f, z), 2f * halfW, true, velvet);
+            }
+            PavilionFloor grass = prefab.AddComponent<PavilionFloor>();
+            grass.HalfW = halfW;
+            grass.HalfD = halfD;
+            prefab.AddComponent<GroundFootings>();
+            TableModelKit.AllowOverlap(prefab);
+            TableModelKit.NeverFalls(prefab);
+            prefab.AddComponent<PavilionJoins>();
         }
 
         // -----------------------------------------------------------------

@@ -10,7 +10,7 @@ namespace NorvaDor
     /// state - -1 open one way, 0 closed, +1 open the other way. The client decides nothing: it reads the state and
     /// turns towards it every frame, and the sound can start a beat late without the door ever being wrong.
     /// </summary>
-    public class CasinoDoor : MonoBehaviour, Hoverable, Interactable
+    public partial class CasinoDoor : MonoBehaviour, Hoverable, Interactable
     {
         /// <summary>
         /// One int under this key is the door's whole shared state; every reader clamps it to -1, 0

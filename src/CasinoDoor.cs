@@ -3,7 +3,7 @@ using UnityEngine;
 namespace NorvaDor
 {
     // Open and close the casino's swing doors.
-    public class CasinoDoor : MonoBehaviour, Hoverable, Interactable
+    public partial class CasinoDoor : MonoBehaviour, Hoverable, Interactable
     {
         // The open state rides in the Zdo, so every peer knows which way the doors are meant to swing
         private const string KeyState = "casino_door";

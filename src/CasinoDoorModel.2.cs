@@ -10,7 +10,7 @@ namespace NorvaDor
     /// the header, so the doorway itself stays open; each leaf carries its own. Overlap with other pieces is allowed,
     /// and a row of footings along the bottom sets the piece on the ground.
     /// </summary>
-    public static class CasinoDoorModel
+    public static partial class CasinoDoorModel
     {
         public const string RootName = "CasinoDoorVisual";
         public const string LeftLeaf = "LeafLeft";

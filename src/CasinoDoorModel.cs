@@ -5,7 +5,7 @@ namespace NorvaDor
 {
     // The casino's front doors: a six-metre oak frame with gold trim and lanterns, two glazed leaves that
     // meet in the middle, and a fixed glazed section on either side of them
-    public static class CasinoDoorModel
+    public static partial class CasinoDoorModel
     {
         /// <summary>
         /// CasinoDoor finds the leaves by this name joined with LeftLeaf or RightLeaf, so renaming
@@ -58,10 +58,10 @@ namespace NorvaDor
             Texture2D grain = TableModelKit.WoodTexture();
             var oak = TableModelKit.Make(new Color(0.62f, 0.45f, 0.30f), grain, 0.15f, 0f);
             var oakDark = TableModelKit.Make(new Color(0.36f, 0.24f, 0.16f), grain, 0.12f, 0f);
-            var gold = TableModelKit.Make(new Color(0.95f, 0.72f, 0.26f), null, metal: 0.55f, shine: 0.5f);
-            var iron = TableModelKit.Make(new Color(0.2f, 0.21f, 0.24f), null, metal: 0.45f, shine: 0.6f);
+            var gold = TableModelKit.Make(new Color(0.95f, 0.72f, 0.26f), null, metallic: 0.55f, smoothness: 0.5f);
+            var iron = TableModelKit.Make(new Color(0.2f, 0.21f, 0.24f), null, metallic: 0.45f, smoothness: 0.6f);
             var red = TableModelKit.Make(new Color(0.62f, 0.12f, 0.10f), grain, 0.2f, 0f);
-            var copper = TableModelKit.Make(new Color(0.42f, 0.28f, 0.12f), null, metal: 0.5f, shine: 0.6f);
+            var copper = TableModelKit.Make(new Color(0.42f, 0.28f, 0.12f), null, metallic: 0.5f, smoothness: 0.6f);
             var flame = TableModelKit.Glowing(new Color(1f, 0.85f, 0.45f), new Color(2.2f, 1.4f, 0.5f));
             var glass = Glass();
 

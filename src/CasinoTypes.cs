@@ -1,12 +1,5 @@
 namespace NorvaDor
 {
-    public struct BetPile
-    {
-        public int Slot;
-        public int Coins;
-        public char State;
-        public bool Silver;
-    }
 
     public enum BjActionResult
     {
@@ -68,12 +61,6 @@ namespace NorvaDor
         Hard10 = 10,
     }
 
-    public struct HighRoller
-    {
-        public string Name;
-        public long Coins;
-        public string Game;
-    }
 
     /// <summary>
     /// The order is the payout rank, so comparisons such as &gt;= Straight rely on these values.
@@ -114,10 +101,4 @@ namespace NorvaDor
         public const float WheelX = -0.9f;
     }
 
-    public struct SeatInfo
-    {
-        public long Peer;
-        public int Slot;
-        public string Flags;
-    }
 }

@@ -11,7 +11,7 @@ namespace NorvaDor
     ///
     /// Built from primitives, with a box collider over the whole frame.
     /// </summary>
-    public static class CasinoWallModel
+    public static partial class CasinoWallModel
     {
         // Local prefab metres, the width along X and the thickness along Z.
         private const float W = 6f;          // total width

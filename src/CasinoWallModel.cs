@@ -9,7 +9,7 @@ namespace NorvaDor
     /// Two variants ship: plain glazing, and a tapestry behind gold frames. The tapestry
     /// texture is painted once and shared by every tapestry wall.
     /// </summary>
-    public static class CasinoWallModel
+    public static partial class CasinoWallModel
     {
         /// <summary>
         /// Height sits 0.05 under Tall so the 0.05 header cap ends exactly at Tall (3.95 + 0.05 =

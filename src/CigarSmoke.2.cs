@@ -7,7 +7,7 @@ namespace NorvaDor
     /// Sprites/Default, drawn with no shadows and no collider, animated only while the camera
     /// is near.
     /// </summary>
-    public class CigarSmoke : MonoBehaviour
+    public partial class CigarSmoke : MonoBehaviour
     {
         private const int Puffs = 6;
         /// <summary>

@@ -7,7 +7,7 @@ namespace NorvaDor
     /// spreading and fading as it climbs. The sprite is drawn once at build into a white
     /// radial blob, so every puff is the same texture and only their colour/scale move.
     /// </summary>
-    public class CigarSmoke : MonoBehaviour
+    public partial class CigarSmoke : MonoBehaviour
     {
         const int Puffs = 6;
         const float Life = 4.2f;        // seconds from newborn to gone

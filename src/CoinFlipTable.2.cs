@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace NorvaDor
 {
-    public class CoinFlipTable : CasinoTableBase
+    public partial class CoinFlipTable : CasinoTableBase
     {
         internal const string KeyPlayers = "casino_players";
         internal const string KeyFlips = "cf_flips";

@@ -95,7 +95,7 @@ namespace NorvaDor
 
     /// <summary>
     /// The flip game: everyone at the table shares the same coin flip. Each player bets Heads or Tails.</summary>
-    public class CoinFlipTable : CasinoTableBase
+    public partial class CoinFlipTable : CasinoTableBase
     {
         /// <summary>ZDO key: how many players are in the current hand.</summary>
         internal const string KeyPlayers = "casino_players";

@@ -10,7 +10,7 @@ namespace NorvaDor
     ///
     /// Geometry only; see CoinFlipVisuals for the motion.
     /// </summary>
-    public static class CoinFlipTableModel
+    public static partial class CoinFlipTableModel
     {
         public const string RootName = "CoinFlipVisual";
 

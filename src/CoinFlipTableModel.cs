@@ -16,7 +16,7 @@ namespace NorvaDor
     // Coin flip table: a round felt top with a brass-trimmed apron on a pedestal with six
     // feet, six shields set into the apron, and at its heart a coin under a lantern hung
     // from a gallows.
-    public static class CoinFlipTableModel
+    public static partial class CoinFlipTableModel
     {
         /// <summary>
         /// Name passed to TableModelKit.Root in Build; the transform it returns is the parent of

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace NorvaDor
 {
     /// <summary>The chips on the craps layout.</summary>
-    public class CrapsBets : TableBets
+    public partial class CrapsBets : TableBets
     {
         protected override string StateKey { get { return "craps_piles"; } }
         protected override float FeltY { get { return CrapsTableModel.TopY; } }

@@ -9,7 +9,7 @@ namespace NorvaDor
 {
     /// Chip piles on the craps felt, each set at the spot CrapsLayout gives
     /// for its seat and bet.
-    public class CrapsBets : TableBets
+    public partial class CrapsBets : TableBets
     {
         protected override string StateKey { get { return "craps_piles"; } }
         protected override float FeltY { get { return CrapsTableModel.TopY; } }

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace NorvaDor
 {
-    public class CrapsTable : CasinoTableBase
+    public partial class CrapsTable : CasinoTableBase
     {
         private const string KeyPoint = "craps_point";     // 0 off, else 4-10
         private const string KeyBets = "craps_bets";

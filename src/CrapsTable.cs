@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace NorvaDor
 {
-    public class CrapsTable : CasinoTableBase
+    public partial class CrapsTable : CasinoTableBase
     {
         const string KeyPoint = "craps_point";
         const string KeyBets = "craps_bets";

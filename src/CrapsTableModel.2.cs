@@ -7,7 +7,7 @@ namespace NorvaDor
     /// The craps table 3D model: one oval hand-made mesh, with the felt's rim lifted into
     /// a raised leather tub around the playfield, the way craps is played. Generated in code.
     /// </summary>
-    public static class CrapsTableModel
+    public static partial class CrapsTableModel
     {
         /// <summary>Fixed child name of the table's visual root.</summary>
         public const string RootName = "CrapsVisual";

@@ -15,7 +15,7 @@ namespace NorvaDor
     /// The craps table as a piece: a felt on a timber tub, a leather rail
     /// round the rim, shields along the long sides and a lantern at each end.
     /// The dice and the puck are built by CrapsVisuals.
-    public static class CrapsTableModel
+    public static partial class CrapsTableModel
     {
         public const string RootName = "CrapsVisual";
 

@@ -9,7 +9,7 @@ namespace NorvaDor
     /// that moves to the point's box when a point is set. Dice are generated cubes textured from
     /// one three-by-two pip atlas, one cell per face.
     /// </summary>
-    public class CrapsVisuals : MonoBehaviour
+    public partial class CrapsVisuals : MonoBehaviour
     {
         private const float DieSize = 0.075f;
         private const float ThrowSeconds = 1.5f;

@@ -16,7 +16,7 @@ namespace NorvaDor
     /// The dice and the puck. Every client reads the roll from the ZDO key
     /// `craps_roll` and animates it the same way: the landing spots, spin and
     /// resting faces are seeded from the roll count.
-    public class CrapsVisuals : MonoBehaviour
+    public partial class CrapsVisuals : MonoBehaviour
     {
         /// <summary>
         /// Per-die arrays, index 0 and 1, filled by Land: start point, landing point, spin axis,

@@ -6,7 +6,7 @@ namespace NorvaDor
     /// Craps dice rattle, synthesised as mono PCM: a few short struck-wood impacts, each a sine
     /// pair over a noise burst, with the later hits quieter as the dice settle.
     /// </summary>
-    public static class DiceRattle
+    public static partial class DiceRattle
     {
         public const int SampleRate = 44100;
 

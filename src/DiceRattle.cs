@@ -14,7 +14,7 @@ namespace NorvaDor
     /// Three knocks, each a struck tone at about 980 Hz with a weaker one at
     /// 1180 Hz, a low thump and a short burst of smoothed noise, all dying
     /// within 100 ms.
-    public static class DiceRattle
+    public static partial class DiceRattle
     {
         public const int SampleRate = 44100;
 

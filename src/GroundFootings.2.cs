@@ -6,7 +6,7 @@ namespace NorvaDor
     /// Footing blocks under a table: each footing looks for the ground below it and, when there is
     /// a gap, grows into a solid block down to the ground; otherwise it stays hidden.
     /// </summary>
-    public class GroundFootings : MonoBehaviour
+    public partial class GroundFootings : MonoBehaviour
     {
         /// <summary>The child name the footing blocks share.</summary>
         public const string FootingName = "Footing";

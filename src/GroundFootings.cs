@@ -9,7 +9,7 @@ namespace NorvaDor
 {
     // Footings under a piece: blocks that reach down to the ground where the
     // piece stands above it, and cloth panels that hang down to the ground.
-    public class GroundFootings : MonoBehaviour
+    public partial class GroundFootings : MonoBehaviour
     {
         /// <summary>
         /// Drape roots are also given FootingName, so Awake gathers blocks and drapes alike; a

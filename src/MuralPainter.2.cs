@@ -6,7 +6,7 @@ namespace NorvaDor;
 /// Paints the mural as one long band on a woven ground: a starry sky, the shore and three mountains, a tree, the sun, two ravens,
 /// the fjord, two ships and a hall, between two patterned borders.
 /// </summary>
-public static class MuralPainter
+public static partial class MuralPainter
 {
     /// <summary>Mural size, in metres.</summary>
     public const float MuralW = 5.02f;

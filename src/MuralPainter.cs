@@ -8,7 +8,7 @@ namespace NorvaDor
     /// a sea with two longships, and a hall on the right.
     /// Coordinates are metres on a 5.02 x 0.58 m mural at 400 px/m: x left-to-right, y top-to-bottom.
     /// </summary>
-    public static class MuralPainter
+    public static partial class MuralPainter
     {
         // Stroke colours: warm red, blue and ochre on naturals, with one ink.
         static readonly byte[] Rust = { 150, 46, 34 };

@@ -10,7 +10,7 @@ namespace NorvaDor;
 /// Every registered floor resets the grass around it when it appears and when it is removed, and the ground it covers,
 /// plus a margin, is reported as cleared.
 /// </summary>
-public class PavilionFloor : MonoBehaviour
+public partial class PavilionFloor : MonoBehaviour
 {
     /// <summary>
     /// Holds only floors that had a network object when they woke; Start and OnDestroy check this

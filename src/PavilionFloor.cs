@@ -6,7 +6,7 @@ namespace NorvaDor
 {
     // Keeps grass out of a pavilion's floor: Heightmap.IsCleared answers true
     // over its footprint, plus a margin on each side.
-    public class PavilionFloor : MonoBehaviour
+    public partial class PavilionFloor : MonoBehaviour
     {
         /// <summary>
         /// Only floors with a ZDO are listed; Covers checks all of them on every IsCleared call.

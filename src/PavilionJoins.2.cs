@@ -11,7 +11,7 @@ namespace NorvaDor;
 ///
 /// This is checked once a second, so it follows pieces being placed or removed.
 /// </summary>
-public class PavilionJoins : MonoBehaviour
+public partial class PavilionJoins : MonoBehaviour
 {
     static readonly List<PavilionJoins> All = new();
 

@@ -11,7 +11,7 @@ namespace NorvaDor
     // parts go where something covers the pavilion from above, the storey
     // deck shows where that cover sits at deck height, and a bay's valance
     // goes where a stair lands over it.
-    public class PavilionJoins : MonoBehaviour
+    public partial class PavilionJoins : MonoBehaviour
     {
         internal static readonly List<PavilionJoins> All = new List<PavilionJoins>();
         public const int Bays = 6;

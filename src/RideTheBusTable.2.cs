@@ -9,7 +9,7 @@ namespace NorvaDor
 {
     // Shared table. Open lobby, round timer, per-player picks.
     // Only the owning client mutates state; everyone else just mirrors the ZDO.
-    public class RideTheBusTable : CasinoTableBase
+    public partial class RideTheBusTable : CasinoTableBase
     {
         public RideTheBusTable() { }
 

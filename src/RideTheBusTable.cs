@@ -12,7 +12,7 @@ namespace NorvaDor
     /// everything to the ZDO. Every client renders hover text and the pick panel from the ZDO
     /// strings alone.
     /// </summary>
-    public class RideTheBusTable : CasinoTableBase
+    public partial class RideTheBusTable : CasinoTableBase
     {
         protected override string TableName { get { return "Ride the Bus Table"; } }
         protected override int ConfiguredBet { get { return CasinoPlugin.RideBusBet.Value; } }

@@ -1,7 +1,7 @@
 using UnityEngine;
 namespace NorvaDor
 {
-    public static class RideTheBusTableModel
+    public static partial class RideTheBusTableModel
     {
         // The ride-the-bus table as a longship: a vesica-shaped oak hull with a felt top,
         // brass trim lines, a capped gunwale, crest shields along both sides, a keel on

@@ -14,7 +14,7 @@ namespace NorvaDor
     /// <summary>The ride-the-bus table modelled as a longship: a low hull with round shields hung along its sides,
     /// a carved bow that rears up into a serpent's head, a curled stern, two lantern posts, and the felt laid in
     /// the open boat.</summary>
-    public static class RideTheBusTableModel
+    public static partial class RideTheBusTableModel
     {
         /// <summary>
         /// Root gives the parent object this name, and every part below is parented to that object.
@@ -56,16 +56,16 @@ namespace NorvaDor
 
             // The deck top: a flat vesica disc at deck height, between the gunwales.
             TableModelKit.MeshPart(root, "Felt",
-                TableModelKit.Cap(outer, y: TopY, upward: true, bmin: new Vector2(-hx, -hz), bmax: new Vector2(hx, hz)), felt);
+                TableModelKit.Cap(outer, y: TopY, up: true, uvMin: new Vector2(-hx, -hz), uvMax: new Vector2(hx, hz)), felt);
 
             // The hull: a band from the underside up to just below the deck, closed underneath.
-            MeshData hull = TableModelKit.Band(ring, 0.60f, TopY - 0.02f, 1.5f);
+            Mesh hull = TableModelKit.Band(ring, 0.60f, TopY - 0.02f, 1.5f);
             // The band runs from 0.60 up to 0.78, which leaves a 0.02 step below the felt at 0.80.
             TableModelKit.MeshPart(root, "Hull", hull, plank);
             // This cap faces downward at the band's lower edge. Its bounds are padded by 1 on
             // every side, unlike the felt's exact hx and hz bounds.
-            TableModelKit.MeshPart(root, "Underside", TableModelKit.Cap(ring, y: 0.60f, upward: false,
-                bmin: new Vector2(-hx - 1f, -hz - 1f), bmax: new Vector2(hx + 1f, hz + 1f)), plank);
+            TableModelKit.MeshPart(root, "Underside", TableModelKit.Cap(ring, y: 0.60f, up: false,
+                uvMin: new Vector2(-hx - 1f, -hz - 1f), uvMax: new Vector2(hx + 1f, hz + 1f)), plank);
 
             // Gold strakes along the topsides - two horizontal bands set a hairline outside the hull.
             List<Vector2> trim = TableModelKit.Offset(outer, 0.102f);
@@ -83,7 +83,7 @@ namespace NorvaDor
             TableModelKit.MeshPart(root, "Gunwale",
                 TableModelKit.Tube(wale, 0.83f, 0.07f, 12, 2.2f), oak);
             // A gold wire laid along the very rim of the gunwale.
-            MeshData wire = TableModelKit.Tube(wale, 0.896f, 0.008f, 6, 1f);
+            Mesh wire = TableModelKit.Tube(wale, 0.896f, 0.008f, 6, 1f);
             // The wire's height of 0.896 is close to 0.83 + 0.07 = 0.90, the top of the gunwale
             // tube.
             TableModelKit.MeshPart(root, "GunwaleInlay", wire, gold);

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace NorvaDor
 {
-    public static class RoulettePainter
+    public static partial class RoulettePainter
     {
         // --- Felt texture geometry ---
         // Table-local: X along the layout, Z across it.

@@ -13,7 +13,7 @@ namespace NorvaDor
 {
     /// <summary>The roulette table's pictures, drawn on a StrokeSurface: the felt with the betting layout, and the
     /// numbered wheel.</summary>
-    public static class RoulettePainter
+    public static partial class RoulettePainter
     {
         public const float FeltHalfW = 1.50f;     // half the felt's width, metres
         public const float FeltHalfD = 0.62f;     // half the felt's depth, metres

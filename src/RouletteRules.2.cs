@@ -8,7 +8,7 @@ namespace NorvaDor
 {
     // Single-zero roulette: 0 and the numbers 1-36.
     // Pure logic, no Unity objects.
-    public static class RouletteRules
+    public static partial class RouletteRules
     {
         /// <summary>
         /// Random.Next(37) gives 0-36 with equal weight, one value per pocket.

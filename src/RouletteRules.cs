@@ -15,7 +15,7 @@ namespace NorvaDor
 {
     /// <summary>European roulette rules: single zero, 37 pockets. A won straight bet returns 36x its chips, one of the
     /// six even-money chances (red, black, odd, even, low, high) 2x, a dozen or column 3x.</summary>
-    public static class RouletteRules
+    public static partial class RouletteRules
     {
         /// <summary>
         /// Also the first code past the numbers, which is why Red takes the value 37.

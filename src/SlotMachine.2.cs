@@ -12,7 +12,7 @@ namespace NorvaDor
     // State variables: "slots_bets" the allowed bets as a comma list, "slots_state" 0 idle or
     // 1 spinning, "slots_who" the spinner's name, "slots_reels" the three outcome indices, "slots_last"
     // the "name: WIN +amount" banner text.
-    public class SlotMachine : CasinoTableBase
+    public partial class SlotMachine : CasinoTableBase
     {
         private const int TwoStagMultiplier = 2;
 

@@ -18,7 +18,7 @@ namespace NorvaDor
     /// <summary>
     /// Three reels, a single seat, and a sign to choose your bet. Reels come from <see cref="SlotRules"/>.
     /// </summary>
-    public class SlotMachine : CasinoTableBase
+    public partial class SlotMachine : CasinoTableBase
     {
         private const int TwoStagMultiplier = 2;
         /// <summary>

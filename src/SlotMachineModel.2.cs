@@ -9,7 +9,7 @@ namespace NorvaDor
     ///
     /// x is across the machine, y is up, z is the player's side.
     /// </summary>
-    public static class SlotMachineModel
+    public static partial class SlotMachineModel
     {
         /// <summary>
         /// Name of the child object that holds every generated part; the cabinet's parts, lights

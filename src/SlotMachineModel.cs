@@ -7,7 +7,7 @@ namespace NorvaDor
     /// The slot machine's physical model. The prefab's own renderers are hidden and its colliders removed;
     /// the cabinet is then built from primitives and sprites under a scaled-down root.
     /// </summary>
-    public static class SlotMachineModel
+    public static partial class SlotMachineModel
     {
         public const string RootName = "SlotMachineVisual";
 

@@ -91,7 +91,7 @@ namespace NorvaDor
         /// metallic values, or a tinted copy of the table's own material if
         /// no shader was found.
         /// </summary>
-        internal static Material Make(Color color, Texture2D texture, float smoothness, float metallic)
+        internal static Material Make(Color color, Texture2D texture, float smoothness, float metallic = 0f)
         {
             if (shader == null)
             {
@@ -515,7 +515,7 @@ namespace NorvaDor
         /// the outline point, facing that vertex's outward normal; the loop is
         /// wrapped end to end, so the rail closes on itself like <see cref="Band"/>.
         /// </summary>
-        internal static Mesh Tube(List<Vector2> outline, float y, float radius, int sides, float uScale)
+        internal static Mesh Tube(List<Vector2> outline, float y, float radius, int sides, float uScale = 1f)
         {
             MeshBuilder builder = new MeshBuilder();
             Vector2[] normals = VertexNormals(outline);
@@ -761,6 +761,19 @@ namespace NorvaDor
             }
             // This sets noSupportWear to false regardless of its inherited value.
             wearNTear.m_noSupportWear = false;
+        }
+
+        /// <summary>Removes every snap point child and returns how many there were.</summary>
+        internal static int RemoveSnapPoints(GameObject prefab)
+        {
+            int count = 0;
+            foreach (Transform child in prefab.GetComponentsInChildren<Transform>(true))
+            {
+                if (child.name != "_snappoint" && !child.CompareTag("snappoint")) continue;
+                Object.DestroyImmediate(child.gameObject);
+                count++;
+            }
+            return count;
         }
 
         /// <summary>Adds a snap point child at <paramref name="at"/>.</summary>

@@ -11,7 +11,7 @@ namespace NorvaDor
     /// card, holds what they want and draws; the payout follows once the drawn cards have turned.
     /// The machine is chosen by pointing at it; other players can watch.
     /// </summary>
-    public class VideoPokerBar : CasinoTableBase
+    public partial class VideoPokerBar : CasinoTableBase
     {
         public const int Machines = 2;
 

@@ -12,7 +12,7 @@ namespace NorvaDor
     /// Each machine's game is a handful of ZDO variables written only by the
     /// owner, with a serial number that goes up with every new hand.
     /// </summary>
-    public class VideoPokerBar : CasinoTableBase
+    public partial class VideoPokerBar : CasinoTableBase
     {
         /// <summary>Separate machines for players to sit at.</summary>
         public const int Machines = 2;
@@ -402,7 +402,7 @@ namespace NorvaDor
                 cells.Add(new BetPanel.Cell
                 {
                     Id = c,
-                    Label = VideoPokerRules.ShortName(card),
+                    Label = BlackjackEngine.CardName(card),
                     X = 3f * c, Y = 0,
                     W = 3f, H = 1.6f,
                     Tint = red ? new Color(1f, 0.82f, 0.8f) : Color.white

@@ -7,7 +7,7 @@ namespace NorvaDor
     /// is dealt or drawn, a HELD flag on the kept ones, a pointer over the card the player is
     /// choosing, and the machine's own paytable lit on the current rank.
     /// </summary>
-    public class VideoPokerVisuals : MonoBehaviour
+    public partial class VideoPokerVisuals : MonoBehaviour
     {
         private ZNetView nview;
         private VideoPokerBar bar;

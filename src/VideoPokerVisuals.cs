@@ -8,7 +8,7 @@ namespace NorvaDor
     /// machine: the marker is one object for everybody, so showing it
     /// unchecked would put one player's selection on everyone's screen.
     /// </summary>
-    public class VideoPokerVisuals : MonoBehaviour
+    public partial class VideoPokerVisuals : MonoBehaviour
     {
         /// <summary>
         /// Updates are skipped beyond 30 m, but still run when there is no local player.

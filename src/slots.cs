@@ -177,7 +177,7 @@ namespace NorvaDor
             {
                 celebrateLength = jackpot ? 7f : 2.5f;
                 celebrateUntil = Time.time + celebrateLength;
-                CasinoSounds.Play(jackpot ? CasinoSound.Vault : CasinoSound.SlotWin, transform.position,
+                CasinoSounds.Play(jackpot ? CasinoSound.Jackpot : CasinoSound.Win, transform.position,
                     CasinoSounds.SlotVolume);
             }
         }
