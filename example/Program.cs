@@ -17,7 +17,7 @@ namespace NorvaDor.Example
 
         public static void Main(string[] args)
         {
-            Host.Load(Path.Combine(Path.GetTempPath(), "norvador-example", "config"));
+            Host.Load(Path.Combine(Path.GetTempPath(), "norvador-example", "config"), coins: args.Length > 0 ? int.Parse(args[0]) : 1000);
             System.Console.WriteLine(Help);
             string line;
             while ((line = System.Console.ReadLine()) != null)

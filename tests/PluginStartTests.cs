@@ -1,28 +1,15 @@
-using System.IO;
 using System.Linq;
 using Jotunn.Managers;
 using Xunit;
 
 namespace NorvaDor.Tests
 {
-    /// <summary>The plug-in, loaded once per test run through the example's loader.</summary>
-    public static class Loaded
-    {
-        static bool started;
-        public static void Start()
-        {
-            if (started) return;
-            started = true;
-            NorvaDor.Example.Host.Load(Path.Combine(Path.GetTempPath(), "norvador-tests", Path.GetRandomFileName()));
-        }
-    }
-
     public class PluginStartTests
     {
         [Fact]
         public void PluginRegistersItsPiecesAndConsoleCommands()
         {
-            Loaded.Start();
+            Play.Fresh();
             var pieces = PieceManager.Instance.Pieces.Select(p => p.PiecePrefab.name).ToList();
             foreach (var name in new[] { "piece_casino_table", "piece_casino_blackjack", "piece_casino_slots", "piece_casino_ridethebus",
                                          "piece_casino_craps", "piece_casino_roulette", "piece_casino_bank", "piece_casino_pavilion", "piece_casino_carpet" })
