@@ -16,6 +16,7 @@ namespace NorvaDor.Tests
         static bool started;
         static float nextX;
         public static readonly List<string> Shown = new List<string>();
+        static readonly List<GameObject> built = new List<GameObject>();
 
         public static Player Player => Player.m_localPlayer;
 
@@ -30,9 +31,10 @@ namespace NorvaDor.Tests
                 NorvaDor.Example.Host.Load(Path.Combine(Path.GetTempPath(), "norvador-tests", Path.GetRandomFileName()));
             }
             Player.AttachStop();
+            built.ForEach(Object.Destroy);
+            built.Clear();
             CoinUtil.Collect(Player);
-            Player.GetInventory().RemoveItem("$item_coins", Coins);
-            Player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab("Coins"), coins);
+            SetCoins(coins);
             nextX += 200f;
             Goto(0f, 0f);
             Shown.Clear();
@@ -40,12 +42,19 @@ namespace NorvaDor.Tests
 
         public static int Coins => Player.GetInventory().CountItems("$item_coins");
 
+        public static void SetCoins(int coins)
+        {
+            Player.GetInventory().RemoveItem("$item_coins", Coins);
+            Player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab("Coins"), coins);
+        }
+
         public static void Goto(float x, float z) { Player.transform.position = new Vector3(nextX + x, 0f, z); Step(); }
 
         public static GameObject Build(string name)
         {
             var piece = PieceManager.Instance.Pieces.First(p => p.PiecePrefab.name == name || p.Piece.m_name == name);
             var go = Player.PlacePiece(piece.PiecePrefab);
+            built.Add(go);
             Step();
             return go;
         }

@@ -110,6 +110,7 @@ namespace NorvaDor.Tests
             var table = SeatedAtCoinFlip(2990);
             for (int round = 0; round < 30 && !Play.Saw("didn't fit in your pack"); round++)
             {
+                Play.SetCoins(2990);
                 Play.Use();
                 Play.Wait(CasinoPlugin.LobbySeconds.Value + 1);
             }
