@@ -63,6 +63,7 @@ namespace NorvaDor.Tests
         public static void Use(bool alt = false) { Player.GetHoverObject().GetComponentInParent<Interactable>().Interact(Player, false, alt); Step(); }
         public static void Sit() { Player.GetHoverObject().GetComponentInChildren<Chair>().Interact(Player, false, false); Step(); }
         public static void Key(KeyCode key) { StandIn.Keys.Press(key); Step(); }
+        public static string Buttons() => string.Join(" | ", StandIn.Ui.Buttons().Select(StandIn.Ui.LabelOf));
         public static void Type(string text) { TextInput.instance.Answer(text); Step(); }
         public static void Wait(float seconds) => StandIn.Frames.Run(seconds);
         public static void Step() => StandIn.Frames.Step(0.02f);

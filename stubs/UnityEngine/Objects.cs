@@ -64,7 +64,7 @@ namespace UnityEngine
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
-            var t = new Transform();
+            var t = Array.IndexOf(types, typeof(RectTransform)) >= 0 ? new RectTransform() : new Transform();
             t.gameObjectRef = this;
             components.Add(t);
             StandIn.Frames.Roots.Add(this);
@@ -88,7 +88,7 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            if (type == typeof(Transform)) return transform;
+            if (type.IsInstanceOfType(transform)) return transform;
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObjectRef = this;
             components.Add(c);
