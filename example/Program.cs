@@ -11,7 +11,7 @@ namespace NorvaDor.Example
 {
     public static class Program
     {
-        const string Help = "Commands: pieces | build NAME | placed | look N | use | alt | hold | sit | stand | key K | buttons | click TEXT | type TEXT | console CMD | goto X Z | turn DEG | wait S | coins | help | quit";
+        const string Help = "Commands: pieces | build NAME | placed | look N [PART] | use | alt | hold | sit | stand | key K | buttons | click TEXT | type TEXT | console CMD | goto X Z | turn DEG | wait S | coins | help | quit";
 
         static readonly List<GameObject> placed = new List<GameObject>();
 
@@ -55,7 +55,10 @@ namespace NorvaDor.Example
                         System.Console.WriteLine("#" + i + " " + (placed[i] ? placed[i].name + " at " + placed[i].transform.position : "(gone)"));
                     break;
                 case "look":
-                    player.SetHoverObject(placed[int.Parse(rest)]);
+                    var aim = rest.Split(' ');
+                    var piece = placed[int.Parse(aim[0])];
+                    // "look N PART" aims at a named part of the piece, as the crosshair would rest on it.
+                    player.SetHoverObject(aim.Length > 1 ? piece.GetComponentsInChildren<Transform>(true).First(t => t.name == aim[1]).gameObject : piece);
                     Step();
                     System.Console.WriteLine(StandIn.HoverHud.Text);
                     break;
@@ -68,7 +71,10 @@ namespace NorvaDor.Example
                     Step();
                     break;
                 case "sit":
-                    var chair = player.GetHoverObject() ? player.GetHoverObject().GetComponentInChildren<Chair>() : null;
+                    // The seat of the looked-at piece nearest to the part looked at.
+                    var looked = player.GetHoverObject();
+                    var chair = looked ? (looked.GetComponentInParent<Piece>() ?? (Component)looked.transform).GetComponentsInChildren<Chair>()
+                        .OrderBy(c => Vector3.Distance(c.transform.position, looked.transform.position)).FirstOrDefault() : null;
                     if (chair == null) { System.Console.WriteLine("No seat on what you look at."); break; }
                     chair.Interact(player, false, false);
                     Step();
