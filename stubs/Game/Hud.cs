@@ -152,6 +152,8 @@ public class ZSFX : MonoBehaviour
     private float modifier = 1f;
     public void SetVolumeModifier(float v) => modifier = v;
     public float Volume => m_vol * modifier;
+    // The game plays the sound when the effect starts; the stand-in prints it.
+    private void Start() => StandIn.Screen.Show("[sound] " + name.Replace("(Clone)", "") + " at " + transform.position + ", volume " + Volume.ToString("0.##"));
 }
 
 public class Raven : MonoBehaviour
