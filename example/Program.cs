@@ -11,7 +11,7 @@ namespace NorvaDor.Example
 {
     public static class Program
     {
-        const string Help = "Commands: pieces | build NAME | placed | look N [PART] | use | alt | hold | sit | stand | key K | buttons | click TEXT | type TEXT | console CMD | goto X Z | turn DEG | wait S | coins | help | quit";
+        const string Help = "Commands: pieces | build NAME | placed | look N [PART] | inspect N | use | alt | hold | sit | stand | key K | buttons | click TEXT | type TEXT | console CMD | goto X Z | turn DEG | wait S | coins | help | quit";
 
         static readonly List<GameObject> placed = new List<GameObject>();
 
@@ -61,6 +61,16 @@ namespace NorvaDor.Example
                     player.SetHoverObject(aim.Length > 1 ? piece.GetComponentsInChildren<Transform>(true).First(t => t.name == aim[1]).gameObject : piece);
                     Step();
                     System.Console.WriteLine(StandIn.HoverHud.Text);
+                    break;
+                case "inspect":
+                    // What the piece's model is made of: parts, meshes and the textures on its materials.
+                    var model = placed[int.Parse(rest)];
+                    var renderers = model.GetComponentsInChildren<Renderer>(true);
+                    var textures = renderers.SelectMany(r => r.sharedMaterials).Where(m => m != null && m.mainTexture != null)
+                        .Select(m => m.mainTexture).Distinct().ToList();
+                    System.Console.WriteLine(model.name + ": " + (model.GetComponentsInChildren<Transform>(true).Length - 1) + " parts, "
+                        + model.GetComponentsInChildren<MeshFilter>(true).Count(f => f.sharedMesh != null) + " meshes, " + renderers.Length + " renderers, "
+                        + textures.Count + " textures" + (textures.Count > 0 ? " (" + string.Join(", ", textures.Select(t => t.width + "x" + t.height)) + ")" : ""));
                     break;
                 case "use":
                 case "alt":

@@ -28,6 +28,7 @@ namespace NorvaDor.Tests
             {
                 started = true;
                 StandIn.Screen.Shown += Shown.Add;
+                BepInEx.Logging.ManualLogSource.Logged += Shown.Add;
                 NorvaDor.Example.Host.Load(Path.Combine(Path.GetTempPath(), "norvador-tests", Path.GetRandomFileName()));
             }
             Player.AttachStop();

@@ -8,10 +8,10 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static void Log(object m) => System.Console.WriteLine("[Unity] " + m);
-        public static void LogWarning(object m) => System.Console.WriteLine("[Unity warning] " + m);
-        public static void LogError(object m) => System.Console.WriteLine("[Unity error] " + m);
-        public static void LogException(Exception e) => System.Console.WriteLine("[Unity exception] " + e);
+        public static void Log(object m) => StandIn.Screen.Show("[Unity] " + m);
+        public static void LogWarning(object m) => StandIn.Screen.Show("[Unity warning] " + m);
+        public static void LogError(object m) => StandIn.Screen.Show("[Unity error] " + m);
+        public static void LogException(Exception e) => StandIn.Screen.Show("[Unity exception] " + e);
     }
 
     public class UnityException : Exception { public UnityException(string message) : base(message) { } }
