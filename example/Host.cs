@@ -24,5 +24,13 @@ namespace NorvaDor.Example
             StandIn.World.SpawnPlayer(playerName, coins);
             return plugin;
         }
+
+        /// <summary>The seat of the looked-at piece nearest to the part looked at, or null.</summary>
+        public static Chair SeatNear(GameObject looked)
+        {
+            if (!looked) return null;
+            return (looked.GetComponentInParent<Piece>() ?? (Component)looked.transform).GetComponentsInChildren<Chair>()
+                .OrderBy(c => Vector3.Distance(c.transform.position, looked.transform.position)).FirstOrDefault();
+        }
     }
 }

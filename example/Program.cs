@@ -81,10 +81,7 @@ namespace NorvaDor.Example
                     Step();
                     break;
                 case "sit":
-                    // The seat of the looked-at piece nearest to the part looked at.
-                    var looked = player.GetHoverObject();
-                    var chair = looked ? (looked.GetComponentInParent<Piece>() ?? (Component)looked.transform).GetComponentsInChildren<Chair>()
-                        .OrderBy(c => Vector3.Distance(c.transform.position, looked.transform.position)).FirstOrDefault() : null;
+                    var chair = Host.SeatNear(player.GetHoverObject());
                     if (chair == null) { System.Console.WriteLine("No seat on what you look at."); break; }
                     chair.Interact(player, false, false);
                     Step();

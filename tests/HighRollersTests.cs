@@ -5,33 +5,31 @@ namespace NorvaDor.Tests
 {
     public class HighRollersTests
     {
-        static void Console(string command) { global::Console.instance.TryRunCommand(command); Play.Step(); }
-
         [Fact]
         public void ABigWinGoesOnTheBoardAndTheConsoleShowsAddsAndWipesIt()
         {
             Play.Fresh(100);
-            Console("casino_highrollers clear");
+            Play.Console("casino_highrollers clear");
             var board = Play.Build("High Rollers' Board");
             Play.Goto(3f, 0f);
             var slots = Play.Build("Slot Machine");
             Play.Look(slots);
             Play.Sit();
-            Console("casino_jackpot");
+            Play.Console("casino_jackpot");
             Play.Use();
             Play.Wait(CasinoPlugin.SpinSeconds.Value + 1);
             Assert.Matches(@"1\. <color=yellow>Viking</color>  [\d,]+ coins  \(Slot Machine\)", Play.Look(board));
 
-            Console("casino_highrollers add 99999 Astrid");
-            Console("casino_highrollers add many Bjorn");
+            Play.Console("casino_highrollers add 99999 Astrid");
+            Play.Console("casino_highrollers add many Bjorn");
             Assert.True(Play.Saw("Usage: casino_highrollers add <coins> <name>"));
             Play.Shown.Clear();
-            Console("casino_highrollers");
+            Play.Console("casino_highrollers");
             Assert.Equal("[console] 1. Astrid  99,999  (Console)", Play.Shown[0]);
             Assert.StartsWith("[console] 2. Viking", Play.Shown[1]);
-            Console("casino_highrollers clear");
+            Play.Console("casino_highrollers clear");
             Assert.DoesNotContain("Astrid", Play.Look(board));
-            Console("casino_highrollers");
+            Play.Console("casino_highrollers");
             Assert.True(Play.Saw("No wins on the board yet."));
         }
 
@@ -39,13 +37,13 @@ namespace NorvaDor.Tests
         public void SoundCommandsListAndPlayTheGamesSoundPrefabs()
         {
             Play.Fresh();
-            Console("casino_sounds coin");
+            Play.Console("casino_sounds coin");
             Assert.True(Play.Saw("[console] sfx_coins_pile_placed, sfx_coins_placed"));
-            Console("casino_sound sfx_lever");
+            Play.Console("casino_sound sfx_lever");
             Assert.True(Play.Saw("[sound] sfx_lever"));
-            Console("casino_sound no_such_sound");
+            Play.Console("casino_sound no_such_sound");
             Assert.True(Play.Saw("No prefab called no_such_sound"));
-            Console("casino_sound");
+            Play.Console("casino_sound");
             Assert.True(Play.Saw("Usage: casino_sound <name> (while in a world)"));
         }
 

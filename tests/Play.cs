@@ -62,17 +62,11 @@ namespace NorvaDor.Tests
 
         public static string Look(GameObject go) { Player.SetHoverObject(go); Step(); return StandIn.HoverHud.Text; }
         public static void Use(bool alt = false) { Player.GetHoverObject().GetComponentInParent<Interactable>().Interact(Player, false, alt); Step(); }
-        /// <summary>Takes the seat of the looked-at piece nearest to the part looked at, as the example's sit.</summary>
-        public static void Sit()
-        {
-            var looked = Player.GetHoverObject();
-            looked.GetComponentInParent<Piece>().GetComponentsInChildren<Chair>()
-                .OrderBy(c => Vector3.Distance(c.transform.position, looked.transform.position)).First().Interact(Player, false, false);
-            Step();
-        }
+        public static void Sit() { NorvaDor.Example.Host.SeatNear(Player.GetHoverObject()).Interact(Player, false, false); Step(); }
         public static void Key(KeyCode key) { StandIn.Keys.Press(key); Step(); }
         public static string Buttons() => string.Join(" | ", StandIn.Ui.Buttons().Select(StandIn.Ui.LabelOf));
         public static void Type(string text) { TextInput.instance.Answer(text); Step(); }
+        public static void Console(string command) { global::Console.instance.TryRunCommand(command); Step(); }
         public static void Wait(float seconds) => StandIn.Frames.Run(seconds);
         public static void Step() => StandIn.Frames.Step(0.02f);
         public static bool Saw(string text) => Shown.Any(s => s.Contains(text));

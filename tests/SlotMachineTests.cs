@@ -4,8 +4,6 @@ namespace NorvaDor.Tests
 {
     public class SlotMachineTests
     {
-        static void Console(string command) { global::Console.instance.TryRunCommand(command); Play.Step(); }
-
         static UnityEngine.GameObject SeatedAtSlots()
         {
             Play.Fresh(2000);
@@ -34,11 +32,11 @@ namespace NorvaDor.Tests
         public void ArmedJackpotHitsThreeOdinsAndPaysTheBetsShareOfThePot()
         {
             var machine = SeatedAtSlots();
-            Console("casino_jackpot add 5000");
+            Play.Console("casino_jackpot add 5000");
             Assert.True(Play.Saw("Added 5000 coins to that machine's jackpot."));
-            Console("casino_jackpot add lots");
+            Play.Console("casino_jackpot add lots");
             Assert.True(Play.Saw("Usage: casino_jackpot add <coins>"));
-            Console("casino_jackpot");
+            Play.Console("casino_jackpot");
             Play.Look(machine);
             Play.Use();
             long pot = GlobalJackpot.Value;

@@ -12,9 +12,9 @@ namespace NorvaDor.Tests
             var machine = System.Array.Find(bar.GetComponentsInChildren<UnityEngine.Transform>(true), t => t.name == "PokerMachine0").gameObject;
             Play.Look(machine);
             Play.Sit();
-            global::Console.instance.TryRunCommand("casino_poker");
+            Play.Console("casino_poker");
             Assert.True(Play.Saw("Usage: casino_poker royal"));
-            global::Console.instance.TryRunCommand("casino_poker royal");
+            Play.Console("casino_poker royal");
             Play.Look(machine);
             Play.Use();
             Play.Wait(0.5f);
