@@ -8,6 +8,20 @@ namespace NorvaDor.Tests
     public class BlackjackTests
     {
         [Fact]
+        public void TheRavenArrivesWithAHandAndLeavesWhenThePlayerWalksAway()
+        {
+            Play.Fresh(1000);
+            var table = Play.Build("Blackjack Table");
+            Play.Look(table);
+            Play.Sit();
+            Play.Use();
+            Assert.True(Play.Saw("[animation] flyin") || Play.Saw("[animation] teleportin"));
+            Play.Player.AttachStop();
+            Play.Goto(0f, 20f);
+            Assert.True(Play.Saw("[animation] flyaway") || Play.Saw("[animation] poff"));
+        }
+
+        [Fact]
         public void SittingInDealsAHandThatIsDoubledWithKAndPaid()
         {
             Play.Fresh(1000);

@@ -14,6 +14,15 @@ namespace NorvaDor.Tests
         }
 
         [Fact]
+        public void AnIdleMachinePlaysAJingleToAPlayerNearby()
+        {
+            Play.Fresh();
+            Play.Build("Slot Machine");
+            Play.Wait(20f);
+            Assert.Matches(@"\[sound\] casino_jingle_\d+ at", string.Join("\n", Play.Shown));
+        }
+
+        [Fact]
         public void SpinStakesTheBetPaysThePaytableAndGrowsTheJackpot()
         {
             SeatedAtSlots();

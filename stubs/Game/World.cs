@@ -35,6 +35,7 @@ namespace StandIn
         public static void Start()
         {
             if (Root) return;
+            Modules.Answer();
             Root = new GameObject("_GameMain");
             ZNet.instance = Root.AddComponent<ZNet>();
             ZRoutedRpc.instance = new ZRoutedRpc();
@@ -64,6 +65,7 @@ namespace StandIn
             var raven = Prefab(shelf, "Hugin");
             var visual = new GameObject("visual");
             visual.transform.SetParent(raven.transform, false);
+            visual.AddComponent<Animator>();
             raven.AddComponent<Raven>().m_visual = visual;
             var tutorial = Root.AddComponent<Tutorial>();
             tutorial.m_ravenPrefab = raven;
@@ -134,6 +136,7 @@ namespace StandIn
         {
             var go = new GameObject("Player");
             go.layer = LayerMask.NameToLayer("character");
+            go.AddComponent<ZNetView>();
             var player = go.AddComponent<Player>();
             player.SetPlayerName(name);
             Player.m_localPlayer = player;

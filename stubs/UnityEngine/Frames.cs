@@ -214,13 +214,15 @@ namespace StandIn
         {
             for (var t = from.GetType(); t != typeof(Component) && t != null; t = t.BaseType)
             {
-                bool engine = t.Assembly == typeof(Object).Assembly;
+                // Engine components are copied whole; the game's and the mod's scripts by the
+                // fields Unity serializes.
+                bool engine = t.Namespace == typeof(Object).Namespace;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly && !engine) continue;
                     if (f.Name == "coroutines") continue;
                     if (!engine && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                    if (f.IsNotSerialized) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     f.SetValue(to, Remap(f.GetValue(from), map));
                 }
             }
