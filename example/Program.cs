@@ -11,7 +11,7 @@ namespace NorvaDor.Example
 {
     public static class Program
     {
-        const string Help = "Commands: pieces | build NAME | placed | look N [PART] | inspect N | use | alt | hold | sit | stand | key K | buttons | click TEXT | type TEXT | console CMD | goto X Z | turn DEG | wait S | coins | help | quit";
+        const string Help = "Commands: pieces | build NAME | placed | look N [PART] | inspect N | use | alt | hold | sit | stand | key K | buttons | click TEXT|#N | rclick TEXT|#N | remove N | type TEXT | console CMD | goto X Z | turn DEG | wait S | coins | help | quit";
 
         static readonly List<GameObject> placed = new List<GameObject>();
 
@@ -95,11 +95,18 @@ namespace NorvaDor.Example
                     Step();
                     break;
                 case "buttons":
-                    System.Console.WriteLine(string.Join(" | ", StandIn.Ui.Buttons().Select(StandIn.Ui.LabelOf)));
+                    System.Console.WriteLine(string.Join(" | ", StandIn.Ui.Buttons().Select((b, i) => "#" + i + " " + StandIn.Ui.LabelOf(b))));
                     break;
                 case "click":
-                    System.Console.WriteLine(StandIn.Ui.Click(rest) ?? "Clicked.");
+                case "rclick":
+                    System.Console.WriteLine(StandIn.Ui.Click(rest, verb == "rclick") ?? "Clicked.");
                     Step();
+                    break;
+                case "remove":
+                    // As the hammer's remove would: the game asks CheckCanRemovePiece first.
+                    bool removed = player.RemovePiece(placed[int.Parse(rest)].GetComponent<Piece>());
+                    Step();
+                    System.Console.WriteLine(removed ? "Removed #" + rest + "." : "#" + rest + " stays.");
                     break;
                 case "type":
                     if (!TextInput.instance.Answer(rest)) System.Console.WriteLine("No prompt is open.");

@@ -81,6 +81,21 @@ namespace NorvaDor.Tests
         }
 
         [Fact]
+        public void BankCannotBeRemovedUntilItIsEmpty()
+        {
+            Play.Fresh(1000);
+            var bank = Play.Build("House Bank");
+            Play.Look(bank);
+            Play.Use();
+            Play.Type("300");
+            Assert.False(Play.Player.RemovePiece(bank.GetComponent<Piece>()));
+            Assert.True(Play.Saw("Empty the bank before removing it."));
+            Play.Use(alt: true);
+            Play.Type("");
+            Assert.True(Play.Player.RemovePiece(bank.GetComponent<Piece>()));
+        }
+
+        [Fact]
         public void BankRefusesABetItCannotCover()
         {
             Play.Fresh(1000);

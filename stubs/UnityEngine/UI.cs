@@ -128,14 +128,22 @@ namespace StandIn
         public static IEnumerable<Button> Buttons() => Object.FindObjectsOfType<Button>().Where(b => b.isActiveAndEnabled);
 
         /// <summary>Presses the visible, interactable button whose label is text (case and
-        /// rich-text tags ignored; a unique prefix will do).</summary>
-        public static string Click(string text)
+        /// rich-text tags ignored; a unique prefix will do), or the one numbered #N in Buttons();
+        /// a right click goes to the button's pointer-click handlers, as the event system sends it.</summary>
+        public static string Click(string text, bool right = false)
         {
             string Plain(string s) => System.Text.RegularExpressions.Regex.Replace(s ?? "", "<[^>]*>", "").Trim();
             var all = Buttons().ToList();
-            var hit = all.FirstOrDefault(b => string.Equals(Plain(LabelOf(b)), text, StringComparison.OrdinalIgnoreCase))
+            var hit = text.StartsWith("#") && int.TryParse(text.Substring(1), out int n) ? all.ElementAtOrDefault(n)
+                : all.FirstOrDefault(b => string.Equals(Plain(LabelOf(b)), text, StringComparison.OrdinalIgnoreCase))
                 ?? all.FirstOrDefault(b => Plain(LabelOf(b)).StartsWith(text, StringComparison.OrdinalIgnoreCase));
             if (hit == null) return "No button labelled '" + text + "'. On screen: " + string.Join(" | ", all.Select(b => Plain(LabelOf(b))));
+            if (right)
+            {
+                var click = new UnityEngine.EventSystems.PointerEventData { button = UnityEngine.EventSystems.PointerEventData.InputButton.Right };
+                foreach (var handler in hit.GetComponents<UnityEngine.EventSystems.IPointerClickHandler>()) handler.OnPointerClick(click);
+                return null;
+            }
             if (!hit.interactable) return "The button '" + Plain(LabelOf(hit)) + "' can't be pressed now.";
             hit.onClick.Invoke();
             return null;
