@@ -25,7 +25,7 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
+        public enum DependencyFlags { HardDependency = 1 }
         public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) { this.DependencyGUID = DependencyGUID; this.Flags = Flags; }
         public string DependencyGUID { get; }
         public DependencyFlags Flags { get; }
@@ -60,10 +60,8 @@ namespace BepInEx.Logging
         public string SourceName { get; }
         private void Log(string level, object data) => Logged?.Invoke("[" + level + ":" + SourceName + "] " + data);
         public void LogInfo(object data) => Log("Info", data);
-        public void LogMessage(object data) => Log("Message", data);
         public void LogWarning(object data) => Log("Warning", data);
         public void LogError(object data) => Log("Error", data);
-        public void LogDebug(object data) => Log("Debug", data);
     }
 }
 
@@ -204,7 +202,6 @@ namespace BepInEx.Configuration
         public KeyCode MainKey { get; }
         public IEnumerable<KeyCode> Modifiers => modifiers ?? new KeyCode[0];
         public bool IsDown() => MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && Modifiers.All(Input.GetKey);
-        public bool IsPressed() => MainKey != KeyCode.None && Input.GetKey(MainKey) && Modifiers.All(Input.GetKey);
         public override string ToString() => MainKey == KeyCode.None ? "" : string.Join(" + ", new[] { MainKey }.Concat(Modifiers));
         public static KeyboardShortcut Deserialize(string text)
         {

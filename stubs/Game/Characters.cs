@@ -10,13 +10,11 @@ using UnityEngine;
 public interface Hoverable
 {
     string GetHoverText();
-    string GetHoverName();
 }
 
 public interface Interactable
 {
     bool Interact(Humanoid user, bool hold, bool alt);
-    bool UseItem(Humanoid user, ItemDrop.ItemData item);
 }
 
 public class Character : MonoBehaviour
@@ -73,7 +71,6 @@ public class Player : Humanoid
 
     public bool IsAttached() => attachPoint;
     public bool IsSitting() => emoteSit || IsAttached() && (attachAnimation ?? "").Contains("chair");
-    public void StartEmoteSit() => emoteSit = true;
 
     public void AttachStart(Transform point, GameObject colliderRoot, bool hideWeapons, bool isBed, bool onShip, string attachAnimation, Vector3 detachOffset)
     {
@@ -175,8 +172,6 @@ public class Inventory
     private readonly int slots;
 
     public Inventory(string name, int width, int height) { slots = width * height; }
-
-    public List<ItemDrop.ItemData> GetAllItems() => items;
     public float GetTotalWeight() => items.Sum(i => i.m_shared.m_weight * i.m_stack);
 
     public int CountItems(string name, int quality = -1, bool matchWorldLevel = true)
@@ -277,7 +272,6 @@ public class Chair : MonoBehaviour, Hoverable, Interactable
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetHoverText() => Localization.instance.Localize(m_name + "\n[<color=yellow><b>$KEY_Use</b></color>] $piece_use");
-    public string GetHoverName() => m_name;
 
     public bool Interact(Humanoid human, bool hold, bool alt)
     {
@@ -290,13 +284,11 @@ public class Chair : MonoBehaviour, Hoverable, Interactable
         player.AttachStart(m_attachPoint, null, true, false, m_inShip, m_attachAnimation, m_detachOffset);
         return false;
     }
-
-    public bool UseItem(Humanoid user, ItemDrop.ItemData item) => false;
 }
 
 public class WearNTear : MonoBehaviour
 {
-    public enum MaterialType { Wood, Stone, Iron, HardWood, Marble, Ashstone, Ancient }
+    public enum MaterialType { Wood }
     public bool m_noRoofWear = true;
     public bool m_noSupportWear = true;
     public bool m_supports = true;
@@ -306,7 +298,7 @@ public class WearNTear : MonoBehaviour
 
 public class HitData
 {
-    public enum DamageModifier { Normal, Resistant, Weak, Immune, Ignore, VeryResistant, VeryWeak, SlightlyResistant, SlightlyWeak }
+    public enum DamageModifier { Immune }
     public struct DamageModifiers
     {
         public DamageModifier m_blunt, m_slash, m_pierce, m_chop, m_pickaxe, m_fire, m_frost, m_lightning, m_poison, m_spirit;

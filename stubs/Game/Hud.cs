@@ -131,12 +131,9 @@ public class EnvMan : MonoBehaviour
 
 public class Heightmap : MonoBehaviour
 {
-    private static readonly List<Vector3> cleared = new List<Vector3>();
-    /// <summary>Marks the ground near a point as cultivated off, as a hoe would.</summary>
-    public static void Clear(Vector3 at) => cleared.Add(at);
-
+    // No ground in the stand-in is cultivated off; the mod's patch answers for its own floors.
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public bool IsCleared(Vector3 worldPos) => cleared.Any(c => (c - worldPos).sqrMagnitude < 1f);
+    public bool IsCleared(Vector3 worldPos) => false;
 }
 
 public class Game : MonoBehaviour

@@ -46,14 +46,12 @@ public class ZDO
     public float GetFloat(string name, float defaultValue = 0f) => Get(name, defaultValue);
     public string GetString(string name, string defaultValue = "") => Get(name, defaultValue);
     public bool GetBool(string name, bool defaultValue = false) => values.TryGetValue(name, out var v) && v is int i ? i != 0 : defaultValue;
-    public Vector3 GetVec3(string name, Vector3 defaultValue) => Get(name, defaultValue);
 
     public void Set(string name, int value) => values[name] = value;
     public void Set(string name, long value) => values[name] = value;
     public void Set(string name, float value) => values[name] = value;
     public void Set(string name, string value) => values[name] = value;
     public void Set(string name, bool value) => values[name] = value ? 1 : 0;
-    public void Set(string name, Vector3 value) => values[name] = value;
 }
 
 /// <summary>Named handlers that take the sender's id and the call's values.</summary>
@@ -87,7 +85,6 @@ public class ZRoutedRpc
 
     public void Register(string name, Action<long> f) => rpcs.Add(name, f);
     public void Register<T>(string name, Action<long, T> f) => rpcs.Add(name, f);
-    public void Register<T, U>(string name, Action<long, T, U> f) => rpcs.Add(name, f);
     public void Register<T, U, V>(string name, Action<long, T, U, V> f) => rpcs.Add(name, f);
 
     /// <summary>Sends to the server, which is this peer.</summary>
@@ -148,7 +145,6 @@ public class ZNetScene : MonoBehaviour
     public List<string> GetPrefabNames() => prefabs.Keys.ToList();
     internal void Add(ZNetView view) => live.Add(view);
     internal void Remove(ZNetView view) => live.Remove(view);
-    public IEnumerable<ZNetView> Live => live.Where(v => v);
 
     public void Destroy(GameObject go)
     {

@@ -21,8 +21,8 @@ namespace Jotunn
 
 namespace Jotunn.Utils
 {
-    public enum CompatibilityLevel { NotEnforced, VersionCheckOnly, EveryoneMustHaveMod, ClientMustHaveMod, ServerMustHaveMod }
-    public enum VersionStrictness { None, Major, Minor, Patch }
+    public enum CompatibilityLevel { EveryoneMustHaveMod }
+    public enum VersionStrictness { Minor }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class NetworkCompatibilityAttribute : Attribute
@@ -36,10 +36,8 @@ namespace Jotunn.Utils
 
 namespace Jotunn.Extensions
 {
-    public static class GameObjectExtensions
-    {
-        public static T GetOrAddComponent<T>(this GameObject go) where T : Component => go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
+    // The mod imports this namespace and calls none of its extensions.
+    public static class GameObjectExtensions { }
 }
 
 namespace Jotunn.Configs
@@ -150,8 +148,6 @@ namespace Jotunn.Managers
             ZNetScene.instance?.AddPrefab(piece.PiecePrefab);
             return true;
         }
-
-        public CustomPiece GetPiece(string name) => Pieces.FirstOrDefault(p => p.PiecePrefab.name == name);
     }
 
     public class CommandManager

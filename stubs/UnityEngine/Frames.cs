@@ -17,10 +17,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; } = 0.02f;
         public static float unscaledDeltaTime => deltaTime;
-        public static float unscaledTime => time;
-        public static float realtimeSinceStartup => time;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
 }
@@ -128,9 +124,6 @@ namespace StandIn
         }
 
         internal static void After(float delay, Action act) { timers.Add((Time.time + delay, act)); }
-        internal static void Repeat(MonoBehaviour mb, string method, float delay, float rate) { repeats.Add((mb, method, Time.time + delay, rate)); }
-        internal static void CancelRepeats(MonoBehaviour mb) { repeats.RemoveAll(r => ReferenceEquals(r.mb, mb)); }
-        internal static bool IsRepeating(MonoBehaviour mb, string method) => repeats.Any(r => ReferenceEquals(r.mb, mb) && r.method == method);
 
         internal static void StepCoroutine(MonoBehaviour mb, Coroutine co)
         {

@@ -9,7 +9,7 @@ using StbImageSharp;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic, Linear }
+    public enum AudioRolloffMode { Linear = 1 }
 
     public class AudioClip : Object
     {

@@ -10,16 +10,12 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideAndDontSave = 61, DontSave = 52 }
-
     public class Object
     {
         private static int nextId = 1;
         private readonly int id = nextId++;
         internal bool destroyed;
         public virtual string name { get; set; } = "";
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => id;
 
         public static implicit operator bool(Object o) => o is object && !o.destroyed;
         public static bool operator ==(Object a, Object b)
@@ -36,16 +32,10 @@ namespace UnityEngine
         public static void Destroy(Object o) { if (o) StandIn.Frames.DestroyLater(o); }
         public static void Destroy(Object o, float t) { if (o) StandIn.Frames.DestroyLater(o, t); }
         public static void DestroyImmediate(Object o) { if (o) StandIn.Frames.DestroyNow(o); }
-        public static void DestroyImmediate(Object o, bool allowAssets) { DestroyImmediate(o); }
-        public static void DontDestroyOnLoad(Object o) { }
 
         public static T Instantiate<T>(T original) where T : Object => (T)StandIn.Cloner.Clone(original, null, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)StandIn.Cloner.Clone(original, parent, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)StandIn.Cloner.Clone(original, null, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)StandIn.Cloner.Clone(original, parent, position, rotation);
-        public static Object Instantiate(Object original) => StandIn.Cloner.Clone(original, null, null, null);
-
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object =>
             StandIn.Frames.Roots.Where(g => g.activeSelf).SelectMany(g => g.GetComponentsInChildren<Component>()).OfType<T>().ToArray();
         internal virtual void CopyFrom(Object source) { }
@@ -72,10 +62,8 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public Scene scene => default;
 
         public void SetActive(bool value)
         {
@@ -92,26 +80,17 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObjectRef = this;
             components.Add(c);
-            foreach (var req in type.GetCustomAttributes<RequireComponent>(true))
-                foreach (var rt in req.Types) if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             if (activeInHierarchy) StandIn.Frames.Awaken(c);
             return c;
         }
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-
-        public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
         public T GetComponent<T>() => (T)(object)components.FirstOrDefault(c => !c.destroyed && c is T);
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-        public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => transform.GetComponentInChildren<T>(includeInactive);
         public Component GetComponentInChildren(Type type, bool includeInactive) => transform.GetComponentInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>() => transform.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => transform.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
-        public bool CompareTag(string t) => tag == t;
-
-        public static GameObject Find(string name) => StandIn.Frames.Roots.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
@@ -127,27 +106,9 @@ namespace UnityEngine
             }
             return go;
         }
-
-        public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var c in components.ToArray()) StandIn.Frames.Call(c, method, value);
-        }
     }
 
-    public struct Scene { public bool IsValid() => true; }
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class RequireComponent : Attribute
-    {
-        public Type[] Types;
-        public RequireComponent(Type a, Type b = null, Type c = null) { Types = new[] { a, b, c }; }
-    }
-    [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string t) { } }
 
     public class Component : Object
     {
@@ -155,12 +116,8 @@ namespace UnityEngine
         public GameObject gameObject => gameObjectRef;
         public override string name { get => gameObjectRef != null ? gameObjectRef.name : base.name; set { if (gameObjectRef != null) gameObjectRef.name = value; else base.name = value; } }
         public Transform transform => gameObjectRef?.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type t) => gameObject.GetComponent(t);
-        public bool TryGetComponent<T>(out T c) => gameObject.TryGetComponent(out c);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => transform.GetComponentInChildren<T>(includeInactive);
         public Component GetComponentInChildren(Type type, bool includeInactive) =>
             transform.Walk(includeInactive).SelectMany(t => t.gameObject.components).FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
@@ -168,7 +125,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) => transform.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
         public bool CompareTag(string t) => gameObject.tag == t;
-        public void SendMessage(string m, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) => gameObject.SendMessage(m, v, o);
     }
 
     public class Behaviour : Component
@@ -201,16 +157,8 @@ namespace UnityEngine
             StandIn.Frames.StepCoroutine(this, c);
             return c;
         }
-        public void StopCoroutine(Coroutine c) { coroutines.Remove(c); }
-        public void StopAllCoroutines() { coroutines.Clear(); }
         public void Invoke(string method, float delay) => StandIn.Frames.After(delay, () => StandIn.Frames.Call(this, method, null));
-        public void InvokeRepeating(string method, float delay, float rate) => StandIn.Frames.Repeat(this, method, delay, rate);
-        public void CancelInvoke() => StandIn.Frames.CancelRepeats(this);
-        public bool IsInvoking(string method) => StandIn.Frames.IsRepeating(this, method);
-        public static void print(object message) => Debug.Log(message);
     }
-
-    public enum Space { World, Self }
 
     public class Transform : Component, IEnumerable
     {
@@ -225,12 +173,6 @@ namespace UnityEngine
         public int childCount => children.Count;
         public Transform GetChild(int i) => children[i];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
-        public int GetSiblingIndex() => parentRef == null ? 0 : parentRef.children.IndexOf(this);
-        public void SetSiblingIndex(int i) { if (parentRef == null) return; parentRef.children.Remove(this); parentRef.children.Insert(Math.Min(i, parentRef.children.Count), this); }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
@@ -262,32 +204,18 @@ namespace UnityEngine
             set => localRotation = parentRef == null ? value : Quaternion.Inverse(parentRef.rotation) * value;
         }
         public Vector3 lossyScale => parentRef == null ? localScale : Vector3.Scale(parentRef.lossyScale, localScale);
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var local = Quaternion.Inverse(rotation) * (p - position);
             var s = lossyScale;
             return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
-        public Vector3 InverseTransformVector(Vector3 v) { var l = Quaternion.Inverse(rotation) * v; var s = lossyScale; return new Vector3(Div(l.x, s.x), Div(l.y, s.y), Div(l.z, s.z)); }
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(x, y, z);
-        public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
-        public void Rotate(Vector3 axis, float angle, Space space) { if (space == Space.Self) Rotate(axis, angle); else rotation = Quaternion.AngleAxis(angle, axis) * rotation; }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle) { var q = Quaternion.AngleAxis(angle, axis); position = point + q * (position - point); rotation = q * rotation; }
-        public void Translate(Vector3 d) => localPosition += rotation * d;
-        public void LookAt(Vector3 target) => rotation = Quaternion.LookRotation(target - position);
-        public void LookAt(Transform target) => LookAt(target.position);
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentRef) if (t == p) return true; return false; }
 
         public Transform Find(string path)
@@ -300,8 +228,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
-        public void DetachChildren() { foreach (var c in children.ToList()) c.SetParent(null); }
 
         internal IEnumerable<Transform> Walk(bool includeInactive)
         {
@@ -309,7 +235,6 @@ namespace UnityEngine
             yield return this;
             foreach (var c in children.ToList()) foreach (var t in c.Walk(includeInactive)) yield return t;
         }
-        public new T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public new T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public new T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public new T[] GetComponentsInChildren<T>(bool includeInactive) =>

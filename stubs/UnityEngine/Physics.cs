@@ -6,21 +6,16 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public PhysicMaterial material { get; set; }
-        public PhysicMaterial sharedMaterial { get; set; }
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.one);
         public Bounds bounds => StandIn.Space.WorldBounds(transform, LocalBounds);
         public Vector3 ClosestPoint(Vector3 p) { var b = bounds; return Vector3.Max(b.min, Vector3.Min(b.max, p)); }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
     }
-    public class PhysicMaterial : Object { }
     public class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
@@ -38,7 +33,6 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
         internal override Bounds LocalBounds => new Bounds(center, new Vector3(radius * 2, height, radius * 2));
     }
     public class MeshCollider : Collider
@@ -47,15 +41,6 @@ namespace UnityEngine
         public bool convex { get; set; }
         internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
     }
-    public class Rigidbody : Component
-    {
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
-        public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
-    }
 
     public struct RaycastHit
     {
@@ -63,26 +48,21 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
     public struct LayerMask
     {
-        private static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "effect", "character", "piece", "terrain", "item", "ghost", "character_trigger", "static_solid", "piece_nonsolid", "character_ghost", "hitbox", "skybox", "Default_small", "WaterVolume", "weapon", "blocker", "pathblocker", "viewblock", "character_net", "character_noenv", "vehicle", "", "", "smoke" };
+        // The layers the mod and the stand-in name; layer 2 is the one DefaultRaycastLayers leaves out.
+        private static readonly string[] names = { "Default", "character", "Ignore Raycast", "piece", "piece_nonsolid", "static_solid", "Default_small", "terrain", "vehicle" };
         public int value;
         public static int NameToLayer(string name) => Array.IndexOf(names, name);
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";
         public static int GetMask(params string[] layers) => layers.Select(NameToLayer).Where(i => i >= 0).Aggregate(0, (m, i) => m | 1 << i);
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 
         private static IEnumerable<Collider> Colliders(int mask, QueryTriggerInteraction q) =>
             Object.FindObjectsOfType<Collider>().Where(c => c.enabled && (mask & (1 << c.gameObject.layer)) != 0 && !(q == QueryTriggerInteraction.Ignore && c.isTrigger));
@@ -96,7 +76,6 @@ namespace UnityEngine
                     hits.Add(new RaycastHit { point = origin + dir * t, normal = n, distance = t, collider = c });
             return hits.ToArray();
         }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => RaycastAll(ray.origin, ray.direction, maxDistance, layerMask);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
@@ -106,18 +85,9 @@ namespace UnityEngine
         }
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Raycast(origin, direction, out _, maxDistance, layerMask, q);
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask);
 
         public static Collider[] OverlapSphere(Vector3 p, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Colliders(layerMask, q).Where(c => (c.ClosestPoint(p) - p).sqrMagnitude <= radius * radius).ToArray();
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion rotation, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            var box = StandIn.Space.Rotated(new Bounds(Vector3.zero, halfExtents * 2), rotation); box.center = center;
-            return Colliders(layerMask, q).Where(c => Overlaps(c.bounds, box)).ToArray();
-        }
-        public static bool CheckSphere(Vector3 p, float radius, int layerMask = DefaultRaycastLayers) => OverlapSphere(p, radius, layerMask).Length > 0;
-        private static bool Overlaps(Bounds a, Bounds b) =>
-            a.min.x <= b.max.x && a.max.x >= b.min.x && a.min.y <= b.max.y && a.max.y >= b.min.y && a.min.z <= b.max.z && a.max.z >= b.min.z;
 
         private static bool Slab(Bounds b, Vector3 o, Vector3 d, out float t, out Vector3 normal)
         {
@@ -136,13 +106,6 @@ namespace UnityEngine
             return true;
         }
     }
-
-    public struct Ray
-    {
-        public Vector3 origin, direction;
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-        public Vector3 GetPoint(float d) => origin + direction * d;
-    }
 }
 
 namespace StandIn
@@ -158,14 +121,6 @@ namespace StandIn
             var e = local.extents;
             for (int i = 0; i < 8; i++)
                 b.Encapsulate(t.TransformPoint(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
-            return b;
-        }
-        public static Bounds Rotated(Bounds local, Quaternion q)
-        {
-            var b = new Bounds(q * local.center, Vector3.zero);
-            var e = local.extents;
-            for (int i = 0; i < 8; i++)
-                b.Encapsulate(q * (local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
             return b;
         }
     }

@@ -8,19 +8,12 @@ using System.Linq;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum IndexFormat { UInt16, UInt32 }
-    public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
-    public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
-    public enum CullMode { Off, Front, Back }
-    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, Transparent = 3000, Overlay = 4000 }
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine
 {
     using UnityEngine.Rendering;
-
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
 
     public class Mesh : Object
     {
@@ -30,9 +23,7 @@ namespace UnityEngine
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Vector2[] uv2 { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
-        public Vector4[] tangents { get; set; } = new Vector4[0];
         public Bounds bounds { get; set; }
-        public IndexFormat indexFormat { get; set; }
 
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set { verts = (Vector3[])value.Clone(); } }
         public int vertexCount => verts.Length;
@@ -43,11 +34,8 @@ namespace UnityEngine
             set { while (subs.Count < value) subs.Add(new int[0]); while (subs.Count > value) subs.RemoveAt(subs.Count - 1); }
         }
         public void SetVertices(List<Vector3> v) { verts = v.ToArray(); }
-        public void SetVertices(Vector3[] v) { verts = (Vector3[])v.Clone(); }
         public void SetNormals(List<Vector3> n) { normals = n.ToArray(); }
         public void SetUVs(int channel, List<Vector2> u) { if (channel == 0) uv = u.ToArray(); else uv2 = u.ToArray(); }
-        public void SetUVs(int channel, Vector2[] u) { if (channel == 0) uv = (Vector2[])u.Clone(); else uv2 = (Vector2[])u.Clone(); }
-        public void SetColors(List<Color> c) { colors = c.ToArray(); }
         public void SetTriangles(List<int> t, int sub) => SetTriangles(t.ToArray(), sub);
         public void SetTriangles(int[] t, int sub)
         {
@@ -55,8 +43,6 @@ namespace UnityEngine
             subMeshCount = Math.Max(subMeshCount, sub + 1);
             subs[sub] = (int[])t.Clone();
         }
-        public void SetIndices(int[] idx, MeshTopology topology, int sub) => SetTriangles(idx, sub);
-        public int[] GetTriangles(int sub) => (int[])subs[sub].Clone();
         public void Clear() { verts = new Vector3[0]; subs.Clear(); subs.Add(new int[0]); normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; }
         public void RecalculateBounds()
         {
@@ -76,10 +62,6 @@ namespace UnityEngine
                 }
             normals = n.Select(v => v.normalized).ToArray();
         }
-        public void RecalculateTangents() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void MarkDynamic() { }
-        public void Optimize() { }
         internal override void CopyFrom(Object source)
         {
             var m = (Mesh)source;
@@ -97,7 +79,6 @@ namespace UnityEngine
             if (!known.TryGetValue(name, out var s)) known[name] = s = new Shader { name = name };
             return s;
         }
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public class Material : Object
@@ -106,36 +87,21 @@ namespace UnityEngine
         private readonly HashSet<string> keywords = new HashSet<string>();
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
-        public bool enableInstancing { get; set; }
-        public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; }
 
         public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
         public Material(Material source) { CopyFrom(source); }
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => Get("_MainTex_ST_offset", Vector2.zero); set => props["_MainTex_ST_offset"] = value; }
-        public string[] shaderKeywords { get => keywords.ToArray(); set { keywords.Clear(); foreach (var k in value) keywords.Add(k); } }
 
         private T Get<T>(string key, T fallback) => props.TryGetValue(key, out var v) && v is T t ? t : fallback;
         public bool HasProperty(string name) => true;
         public void SetFloat(string name, float v) => props[name] = v;
-        public float GetFloat(string name) => Get(name, 0f);
-        public void SetInt(string name, int v) => props[name] = (float)v;
-        public int GetInt(string name) => (int)Get(name, 0f);
         public void SetColor(string name, Color v) => props[name] = v;
         public Color GetColor(string name) => Get(name, Color.white);
-        public void SetVector(string name, Vector4 v) => props[name] = v;
         public void SetTexture(string name, Texture t) => props[name] = t;
         public Texture GetTexture(string name) => Get<Texture>(name, null);
-        public void SetTextureScale(string name, Vector2 s) => props[name + "_ST"] = s;
-        public Vector2 GetTextureScale(string name) => Get(name + "_ST", Vector2.one);
-        public void SetTextureOffset(string name, Vector2 o) => props[name + "_ST_offset"] = o;
         public void EnableKeyword(string k) => keywords.Add(k);
-        public void DisableKeyword(string k) => keywords.Remove(k);
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
-        public void SetOverrideTag(string tag, string value) => props["tag:" + tag] = value;
         internal override void CopyFrom(Object source)
         {
             var m = (Material)source;
@@ -144,13 +110,10 @@ namespace UnityEngine
             foreach (var k in m.keywords) keywords.Add(k);
         }
     }
-
-    [Flags] public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, EmissiveIsBlack = 4 }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAHalf = 17, RGBAFloat = 20 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9 }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { RGBA32 = 4 }
+    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+    public enum FilterMode { Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp }
 
     public class Texture : Object
     {
@@ -158,8 +121,6 @@ namespace UnityEngine
         public virtual int height { get; protected set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public TextureWrapMode wrapModeU { get => wrapMode; set => wrapMode = value; }
-        public TextureWrapMode wrapModeV { get => wrapMode; set => wrapMode = value; }
         public int anisoLevel { get; set; } = 1;
         public float mipMapBias { get; set; }
         internal Color[] pixels = new Color[0];
@@ -181,8 +142,6 @@ namespace UnityEngine
     {
         public TextureFormat format { get; private set; }
         public bool mipChain { get; private set; }
-        public int mipmapCount => 1;
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height, format, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear)
         {
@@ -196,25 +155,10 @@ namespace UnityEngine
             else { x = Mathf.Clamp(x, 0, width - 1); y = Mathf.Clamp(y, 0, height - 1); }
             pixels[y * width + x] = c;
         }
-        public Color GetPixel(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, width - 1); y = Mathf.Clamp(y, 0, height - 1);
-            return pixels[y * width + x];
-        }
-        public Color GetPixelBilinear(float u, float v) => Sample(u, v);
-        public void SetPixels(Color[] c) { Check(c.Length); pixels = (Color[])c.Clone(); }
-        public void SetPixels(int x, int y, int w, int h, Color[] c)
-        {
-            for (int j = 0; j < h; j++) for (int i = 0; i < w; i++) pixels[(y + j) * width + x + i] = c[j * w + i];
-        }
         public void SetPixels32(Color32[] c) { Check(c.Length); pixels = c.Select(p => (Color)p).ToArray(); }
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-        public Color32[] GetPixels32() => pixels.Select(p => (Color32)p).ToArray();
         private void Check(int n) { if (n != width * height) throw new ArgumentException("Texture2D: the array does not match the texture's size."); }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public void Compress(bool highQuality) { }
         public bool Reinitialize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; return true; }
 
         /// <summary>Copies from RenderTexture.active, as a GPU read-back does.</summary>
@@ -243,17 +187,12 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public RenderTextureFormat format { get; }
         public int depth { get; }
-        public int antiAliasing { get; set; } = 1;
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format = RenderTextureFormat.Default)
         {
             this.width = width; this.height = height; this.depth = depth; this.format = format;
             pixels = new Color[width * height];
         }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
-        public bool Create() => true;
-        public void Release() { }
         public static RenderTexture GetTemporary(int w, int h, int depth = 0, RenderTextureFormat format = RenderTextureFormat.Default) => new RenderTexture(w, h, depth, format);
-        public static RenderTexture GetTemporary(int w, int h, int depth, RenderTextureFormat format, RenderTextureReadWrite rw) => new RenderTexture(w, h, depth, format);
         public static void ReleaseTemporary(RenderTexture t) { }
     }
 
@@ -268,30 +207,23 @@ namespace UnityEngine
         }
     }
 
-    public enum SpriteMeshType { FullRect, Tight }
-
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
             => new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType type) => Create(texture, rect, pivot, pixelsPerUnit);
     }
 
     public class Renderer : Component
     {
         private Material[] materials = new Material[0];
         public bool enabled { get; set; } = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public Material sharedMaterial { get => materials.Length > 0 ? materials[0] : null; set => materials = new[] { value }; }
         public Material[] sharedMaterials { get => (Material[])materials.Clone(); set => materials = (Material[])value.Clone(); }
         /// <summary>Like Unity, the first read gives this renderer its own copy of each material.</summary>
@@ -300,64 +232,24 @@ namespace UnityEngine
             get { if (!ownMaterials) { materials = materials.Select(m => m == null ? null : new Material(m)).ToArray(); ownMaterials = true; } return sharedMaterial; }
             set { sharedMaterial = value; ownMaterials = true; }
         }
-        public Material[] materialsArray => materials;
         private bool ownMaterials;
-        public Bounds bounds
-        {
-            get
-            {
-                var mesh = GetComponent<MeshFilter>()?.sharedMesh;
-                var local = mesh != null ? mesh.bounds : new Bounds(Vector3.zero, Vector3.one);
-                return StandIn.Space.WorldBounds(transform, local);
-            }
-        }
-        public void GetPropertyBlock(MaterialPropertyBlock b) { b.CopyInto(props); }
-        public void SetPropertyBlock(MaterialPropertyBlock b) { props = b?.Copy() ?? new MaterialPropertyBlock(); }
-        private MaterialPropertyBlock props = new MaterialPropertyBlock();
-    }
-
-    public class MaterialPropertyBlock
-    {
-        internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public void SetColor(string name, Color c) => values[name] = c;
-        public void SetFloat(string name, float f) => values[name] = f;
-        public void SetTexture(string name, Texture t) => values[name] = t;
-        public Color GetColor(string name) => values.TryGetValue(name, out var v) ? (Color)v : Color.white;
-        public void Clear() => values.Clear();
-        internal MaterialPropertyBlock Copy() { var b = new MaterialPropertyBlock(); foreach (var p in values) b.values[p.Key] = p.Value; return b; }
-        internal void CopyInto(MaterialPropertyBlock b) { values.Clear(); foreach (var p in b.values) values[p.Key] = p.Value; }
     }
 
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
-    }
-    public class LineRenderer : Renderer
-    {
-        private Vector3[] points = new Vector3[0];
-        public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
-        public float startWidth { get; set; } = 1; public float endWidth { get; set; } = 1;
-        public Color startColor { get; set; } = Color.white; public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
-        public void SetPosition(int i, Vector3 p) => points[i] = p;
-        public Vector3 GetPosition(int i) => points[i];
-        public void SetPositions(Vector3[] p) { points = (Vector3[])p.Clone(); }
     }
 
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh ??= new Mesh(); set => sharedMesh = value; }
     }
 
-    public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
-    public enum LightRenderMode { Auto, ForcePixel, ForceVertex }
+    public enum LightType { Point }
+    public enum LightShadows { None }
+    public enum LightRenderMode { ForcePixel }
 
     public class Light : Behaviour
     {
@@ -365,11 +257,7 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
         public LightRenderMode renderMode { get; set; }
-        public float bounceIntensity { get; set; } = 1f;
-        public int cullingMask { get; set; } = -1;
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's UI and text components (UnityEngine.UI, UnityEngine.EventSystems,
 // TMPro): buttons hold their listeners, texts hold their strings. StandIn.Ui lets the example
-// host press a visible button by its label, as a click would.
+// host press a visible button by its label or number, with a left or right click.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,19 +13,11 @@ namespace UnityEngine
         public Vector2 sizeDelta { get; set; }
         public Vector2 anchorMin { get; set; }
         public Vector2 anchorMax { get; set; }
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
     }
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public class Canvas : Behaviour
-    {
-        public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-    }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public class Canvas : Behaviour { }
+    public enum TextAnchor { MiddleCenter }
+    public enum HorizontalWrapMode { Wrap }
+    public enum VerticalWrapMode { Truncate }
     public class Font : Object { }
 }
 
@@ -35,8 +27,6 @@ namespace UnityEngine.Events
     {
         private readonly List<Action> listeners = new List<Action>();
         public void AddListener(Action a) => listeners.Add(a);
-        public void RemoveListener(Action a) => listeners.Remove(a);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (var a in listeners.ToList()) a(); }
     }
 }
@@ -45,13 +35,11 @@ namespace UnityEngine.EventSystems
 {
     public class PointerEventData
     {
-        public enum InputButton { Left, Right, Middle }
+        public enum InputButton { Right = 1 }
         public InputButton button { get; set; }
     }
     public interface IEventSystemHandler { }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
 }
 
 namespace UnityEngine.UI
@@ -61,22 +49,13 @@ namespace UnityEngine.UI
     public class Graphic : Behaviour
     {
         public Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
-        public Material material { get; set; }
     }
-    public class Image : Graphic
-    {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public Sprite sprite { get; set; }
-        public Type type { get; set; }
-        public bool preserveAspect { get; set; }
-    }
+    public class Image : Graphic { }
     public class Text : Graphic
     {
         public string text { get; set; } = "";
         public int fontSize { get; set; } = 14;
         public Font font { get; set; }
-        public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
         public bool supportRichText { get; set; } = true;
         public bool resizeTextForBestFit { get; set; }
@@ -88,14 +67,12 @@ namespace UnityEngine.UI
     public class Selectable : Behaviour
     {
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
     }
     public class Button : Selectable
     {
         public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
-    public class Outline : Behaviour { public Color effectColor { get; set; } public Vector2 effectDistance { get; set; } }
 }
 
 namespace TMPro
@@ -105,9 +82,7 @@ namespace TMPro
     {
         public string text { get; set; } = "";
         public bool richText { get; set; } = true;
-        public float fontSize { get; set; } = 14;
     }
-    public class TextMeshProUGUI : TMP_Text { }
 }
 
 namespace StandIn
