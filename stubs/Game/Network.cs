@@ -108,10 +108,9 @@ public class ZNetView : MonoBehaviour
     {
         if (m_forceDisableInit || ZNetScene.instance == null) return;
         zdo = new ZDO(ZNet.GetUID());
-        ZNetScene.instance.Add(this);
     }
 
-    private void OnDestroy() { ZNetScene.instance?.Remove(this); zdo = null; }
+    private void OnDestroy() { zdo = null; }
 
     public ZDO GetZDO() => zdo;
     public bool IsValid() => zdo != null;
@@ -133,18 +132,15 @@ public class ZNetView : MonoBehaviour
     }
 }
 
-/// <summary>The prefabs the world is built from, and the live networked objects.</summary>
+/// <summary>The prefabs the world is built from.</summary>
 public class ZNetScene : MonoBehaviour
 {
     public static ZNetScene instance;
     private readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
-    private readonly List<ZNetView> live = new List<ZNetView>();
 
     public void AddPrefab(GameObject prefab) => prefabs[prefab.name] = prefab;
     public GameObject GetPrefab(string name) => prefabs.TryGetValue(name, out var p) ? p : null;
     public List<string> GetPrefabNames() => prefabs.Keys.ToList();
-    internal void Add(ZNetView view) => live.Add(view);
-    internal void Remove(ZNetView view) => live.Remove(view);
 
     public void Destroy(GameObject go)
     {

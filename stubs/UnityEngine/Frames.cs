@@ -30,7 +30,6 @@ namespace StandIn
         private static readonly HashSet<Component> started = new HashSet<Component>();
         private static readonly List<(Object obj, float at)> doomed = new List<(Object, float)>();
         private static readonly List<(float at, Action act)> timers = new List<(float, Action)>();
-        private static readonly List<(MonoBehaviour mb, string method, float next, float rate)> repeats = new List<(MonoBehaviour, string, float, float)>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
         /// <summary>Runs one frame of dt seconds.</summary>
@@ -46,14 +45,6 @@ namespace StandIn
             foreach (var mb in live.OfType<MonoBehaviour>().Where(Alive).ToList())
                 foreach (var co in mb.coroutines.ToList()) if (Time.time >= co.WakeAt) StepCoroutine(mb, co);
             foreach (var t in timers.Where(t => t.at <= Time.time).ToList()) { timers.Remove(t); t.act(); }
-            for (int i = 0; i < repeats.Count; i++)
-            {
-                var r = repeats[i];
-                if (!r.mb) { repeats.RemoveAt(i--); continue; }
-                if (r.next > Time.time) continue;
-                repeats[i] = (r.mb, r.method, r.next + Math.Max(r.rate, dt), r.rate);
-                Call(r.mb, r.method, null);
-            }
             foreach (var d in doomed.Where(d => d.at <= Time.time).ToList()) { doomed.Remove(d); DestroyNow(d.obj); }
         }
 
