@@ -34,7 +34,7 @@ namespace NorvaDor.Tests
             Player.AttachStop();
             built.ForEach(Object.Destroy);
             built.Clear();
-            CoinUtil.Collect(Player);
+            Player.m_customData.Clear();
             SetCoins(coins);
             nextX += 200f;
             Goto(0f, 0f);

@@ -25,7 +25,7 @@ namespace NorvaDor.Tests
             var bets = new[] { 17, RouletteRules.Red, RouletteRules.Odd, RouletteRules.Dozen1 };
             int back = bets.Where(b => RouletteRules.Wins(b, n)).Sum(b => 10 * RouletteRules.ReturnMultiple(b))
                      + (n == 0 ? 10 * CasinoPlugin.RouletteMaxChips.Value * 36 : 0);
-            Assert.Equal(1000 - 10 * (4 + CasinoPlugin.RouletteMaxChips.Value) + back, Play.Coins);
+            Assert.Equal(1000 - 10 * (4 + CasinoPlugin.RouletteMaxChips.Value) + back, Play.Coins + CoinUtil.Owed(Play.Player));
             Assert.Contains("Last number: " + RouletteRules.Call(n), Play.Look(table));
         }
 
