@@ -144,7 +144,7 @@ namespace NorvaDor
                     case 'Œ': sb.Append("OE"); break;
                     case 'Þ': sb.Append("TH"); break;
                     case 'Ð': sb.Append('D'); break;
-                    case 'ẞ': sb.Append("SS"); break;
+                    case 'ẞ': case 'ß': sb.Append("SS"); break;
                     default: sb.Append(c); break;
                 }
             }
