@@ -75,7 +75,7 @@ namespace NorvaDor
                 {
                     // Shield z of ±0.04 clears the foot panel's 0.035 half-depth, and the boss
                     // sits 0.006 further out.
-                    TableModelKit.Part(root, "Shield", PrimitiveType.Quad, new Vector3(shieldX, 0.89f - 0.35f, sz * 0.04f), new Vector3(0.44f, 0.006f, 0.44f), new Vector3(90f, 0, 0), (i & 1) == 0 ? red : blue);
+                    TableModelKit.Part(root, "Shield", PrimitiveType.Cylinder, new Vector3(shieldX, 0.89f - 0.35f, sz * 0.04f), new Vector3(0.44f, 0.006f, 0.44f), new Vector3(90f, 0, 0), (i & 1) == 0 ? red : blue);
                     TableModelKit.Part(root, "ShieldBoss", PrimitiveType.Sphere, new Vector3(shieldX, 0.89f - 0.35f, sz * (0.04f + 0.006f)), Vector3.one * 0.11f, Quaternion.identity, gold);
                 }
             }
