@@ -19,6 +19,7 @@ namespace NorvaDor
 
         private readonly Transform[] puffs = new Transform[Puffs];
         private readonly Renderer[] renderers = new Renderer[Puffs];
+        private readonly Material[] copies = new Material[Puffs];
         private float phase;
 
         public static void Build(Transform root, Vector3 at)
@@ -103,10 +104,22 @@ namespace NorvaDor
                 {
                     // Each puff gets its own material copy so setting its alpha does not fade the
                     // other puffs.
-                    renderers[i].material = new Material(renderers[i].sharedMaterial); // own alpha, shared texture
+                    copies[i] = new Material(renderers[i].sharedMaterial);
+                    renderers[i].material = copies[i]; // own alpha, shared texture
                 }
             }
             phase = Random.value * Life; // each smoke starts at its own point in the cycle
+        }
+
+        private void OnDestroy()
+        {
+            for (int i = 0; i < Puffs; i++)
+            {
+                if (copies[i] != null)
+                {
+                    Object.Destroy(copies[i]);
+                }
+            }
         }
 
         private void Update()
@@ -141,9 +154,9 @@ namespace NorvaDor
                 // Alpha rises to full by 12% of the cycle, then falls linearly to 0 at the end;
                 // peaks about 0.3 (0.34 * 0.88).
                 float alpha = Mathf.Clamp01(cycle / 0.12f) * (1f - cycle) * 0.34f; // fade in fast, fade out slowly
-                Color color = renderers[i].material.color;
+                Color color = renderers[i].sharedMaterial.color;
                 color.a = alpha;
-                renderers[i].material.color = color;
+                renderers[i].sharedMaterial.color = color;
             }
         }
     }

@@ -16,6 +16,7 @@ namespace NorvaDor
 
         readonly Transform[] puffs = new Transform[Puffs];
         readonly Renderer[] renderers = new Renderer[Puffs];
+        readonly Material[] copies = new Material[Puffs];
         float phase;
 
         /// <summary>Adds puffs under a new "CigarSmoke" child of the root at the given local position.</summary>
@@ -84,10 +85,16 @@ namespace NorvaDor
                 puffs[i] = t;
                 renderers[i] = t.GetComponent<Renderer>();
                 // A per-instance copy, so fading one cigar leaves the shared material untouched.
-                if (renderers[i] != null) renderers[i].material = new Material(renderers[i].sharedMaterial);
+                if (renderers[i] != null) renderers[i].material = copies[i] = new Material(renderers[i].sharedMaterial);
             }
             // A random start keeps separate cigars out of step.
             phase = Random.value * Life;
+        }
+
+        void OnDestroy()
+        {
+            foreach (var copy in copies)
+                if (copy != null) Destroy(copy);
         }
 
         void Update()
@@ -113,9 +120,9 @@ namespace NorvaDor
 
                 // In quickly, out slowly, gone by 1.
                 float alpha = Mathf.Clamp01(t / 0.12f) * (1f - t) * 0.34f;
-                var c = renderers[i].material.color;
+                var c = renderers[i].sharedMaterial.color;
                 c.a = alpha;
-                renderers[i].material.color = c;
+                renderers[i].sharedMaterial.color = c;
             }
         }
     }
