@@ -129,7 +129,7 @@ namespace NorvaDor
                 // The speaker is made on demand under the table, so the rattle comes from the
                 // felt.
                 speaker = audio.AddSource(go, spatialBlend: 1.5f, maxDistance: 20f);
-                if (speaker == null) return;
+                if (speaker == null) { Destroy(go); return; }
             }
             audio.PlayOneShot(speaker, rattle, volume);
         }

@@ -161,7 +161,7 @@ namespace NorvaDor
                 amp.transform.localPosition = new Vector3(0.4f, CrapsTableModel.TopY + 0.1f, 0f);
                 speaker = audio.AddSource(amp, ThrowSeconds, 20f);
                 // If no source could be added, speaker stays null and the next rattle tries again.
-                if (speaker == null) return;
+                if (speaker == null) { Destroy(amp); return; }
             }
             audio.PlayOneShot(speaker, rattle, volume);
         }

@@ -94,7 +94,7 @@ namespace NorvaDor
                 go.transform.SetParent(transform, false);
                 go.transform.localPosition = new Vector3(0f, 1.3f, 0f);
                 source = audio.AddSource(go, 1.5f, HearingRange);
-                if (source == null) return;
+                if (source == null) { Destroy(go); return; }
             }
 
             int pick = UnityEngine.Random.Range(0, clips.Length);
