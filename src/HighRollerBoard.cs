@@ -10,6 +10,7 @@ namespace NorvaDor
     {
         private Renderer face;
         private Texture2D texture;
+        private Material material;
         private int shown = -1;
         private float nextCheck;
         private const float ActiveRange = 60f;
@@ -25,6 +26,10 @@ namespace NorvaDor
             if (texture != null)
             {
                 Destroy(texture);
+            }
+            if (material != null)
+            {
+                Destroy(material);
             }
         }
 
@@ -52,7 +57,8 @@ namespace NorvaDor
             if (texture == null)
             {
                 texture = HighRollerBoardModel.NewTexture();
-                face.material.mainTexture = texture;
+                material = face.material;
+                material.mainTexture = texture;
             }
             HighRollerBoardModel.Fill(texture, BoardPainter.Paint(rollers.Entries));
         }
