@@ -105,6 +105,14 @@ namespace NorvaDor
             {
                 return;
             }
+            if (sender != ZNet.GetUID())
+            {
+                ZNetPeer peer = ZNet.instance.GetPeer(sender);
+                if (peer == null || peer.m_socket == null || !ZNet.instance.IsAdmin(peer.m_socket.GetHostName()))
+                {
+                    return;
+                }
+            }
             list.Clear();
             Changed();
         }

@@ -1,6 +1,6 @@
-// Stand-in for the game's networking (ZNet, ZDO, ZNetView, ZRoutedRpc, ZNetScene): one peer that
-// is also the server. ZDO values are stored and read back, and RPCs are delivered in-process to
-// the registered handlers with this peer as the sender.
+// Stand-in for the game's networking (ZNet, ZNetPeer, ZDO, ZNetView, ZRoutedRpc, ZNetScene): one
+// peer that is also the server, with no connections to others. ZDO values are stored and read
+// back, and RPCs are delivered in-process to the registered handlers with this peer as the sender.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,6 +16,20 @@ public class ZNet : MonoBehaviour
     public bool IsServer() => true;
     public double GetTimeSeconds() => Time.time;
     public string GetWorldName() => WorldName;
+    /// <summary>The connection to another peer; this one has none.</summary>
+    public ZNetPeer GetPeer(long uid) => null;
+    /// <summary>No admin list is kept, as nobody connects.</summary>
+    public bool IsAdmin(string hostName) => false;
+}
+
+public interface ISocket
+{
+    string GetHostName();
+}
+
+public class ZNetPeer
+{
+    public ISocket m_socket;
 }
 
 public struct ZDOID
