@@ -90,7 +90,7 @@ public partial class PavilionJoins : MonoBehaviour
     {
         foreach (PavilionJoins other in All)
         {
-            if (other == null || other == this) continue;
+            if (other == null || other == this || other.GetInstanceID() > GetInstanceID()) continue;
             // Pieces more than 20 m apart are skipped before any bay is compared; bays are at most
             // 6 m from the centre.
             if ((other.transform.position - transform.position).sqrMagnitude > 20f * 20f) continue;

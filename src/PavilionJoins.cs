@@ -255,12 +255,13 @@ namespace NorvaDor
             return false;
         }
 
-        // A neighbouring pavilion's bay whose middle lands on this one.
+        // A bay of a neighbouring pavilion with a lower instance id whose middle lands on this
+        // one, so of two joined pavilions one keeps the shared bay.
         bool HasNeighbour(Vector3 bayMiddle)
         {
             foreach (var other in All)
             {
-                if (other == null || other == this) continue;
+                if (other == null || other == this || other.GetInstanceID() > GetInstanceID()) continue;
                 // 400 is 20 squared; pavilions more than 20 apart can't share a bay.
                 if ((other.transform.position - transform.position).sqrMagnitude > 400f) continue;
                 // A bay matches when its middle is within 0.5 (0.25 squared).

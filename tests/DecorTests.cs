@@ -50,6 +50,21 @@ namespace NorvaDor.Tests
             Object.Destroy(ground.gameObject);
         }
 
+        [Fact]
+        public void PavilionsSideBySideShowTheirSharedBayOnce()
+        {
+            Play.Fresh();
+            Play.Player.transform.rotation = Quaternion.identity;
+            var left = Play.Build("Gaming Pavilion");
+            Play.Goto(12f, 0f);
+            var right = Play.Build("Gaming Pavilion");
+            Play.Wait(2f);
+            bool Shows(GameObject pavilion, string bay) => pavilion.GetComponentsInChildren<Transform>(true).First(t => t.name == bay).gameObject.activeSelf;
+            // Both stand turned half round, so the left one's Bay4 and the right one's Bay5 meet.
+            Assert.NotEqual(Shows(left, "Bay4"), Shows(right, "Bay5"));
+            Assert.True(Shows(left, "Bay5") && Shows(right, "Bay4"));
+        }
+
         static byte[] Pixel(byte[] pixels, int width, int x, int y) => pixels.Skip((y * width + x) * 4).Take(4).ToArray();
 
         [Fact]

@@ -27,6 +27,7 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object o) => o is Object x ? this == x : o is null && destroyed;
         public override int GetHashCode() => id;
+        public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().Name + ")";
 
         public static void Destroy(Object o) { if (o) StandIn.Frames.DestroyLater(o); }
