@@ -56,7 +56,10 @@ namespace NorvaDor
 
             var local = Player.m_localPlayer;
             if (local != null && (local.transform.position - transform.position).sqrMagnitude > ActiveRange * ActiveRange)
+            {
+                started = false;
                 return;
+            }
 
             int spins = zdo.GetInt("rl_spins", 0);
             int result = zdo.GetInt("rl_result", 0);

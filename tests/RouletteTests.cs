@@ -30,6 +30,26 @@ namespace NorvaDor.Tests
         }
 
         [Fact]
+        public void ASpinFinishedWhileThePlayerWasAwayIsNotReplayedOnReturn()
+        {
+            Play.Fresh(1000);
+            var table = Play.Build("Roulette Table");
+            Play.Look(table);
+            Play.Sit();
+            Play.Use();
+            StandIn.Ui.Click("Red");
+            StandIn.Ui.Click("Close");
+            Play.Player.AttachStop();
+            Play.Goto(0f, 60f);
+            Play.Wait(CasinoPlugin.RouletteBetSeconds.Value + 15);
+            Assert.True(Play.Saw("No more bets!"));
+            Play.Shown.Clear();
+            Play.Goto(0f, 0f);
+            Play.Wait(10f);
+            Assert.False(Play.Saw("[sound] sfx_coins_placed"));
+        }
+
+        [Fact]
         public void AChipNeedsItsCoins()
         {
             Play.Fresh(5);
