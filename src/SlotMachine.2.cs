@@ -345,6 +345,7 @@ namespace NorvaDor
                         PayBonus(peer, (int)bonus, "JACKPOT! Three " + Symbols[rolled[0]] + "! You won " +
                                                    (prize - bet + bonus).ToString("N0") + " coins, " +
                                                    bonus.ToString("N0") + " of it from the jackpot!");
+                        zdo.Set(KeyLast, name + ": WIN +" + (prize - bet + bonus));
                     }
                 }
 

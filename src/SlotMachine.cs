@@ -357,6 +357,7 @@ namespace NorvaDor
                             "JACKPOT! Three " + Symbols[reels[0]] + "! You won "
                             + (payout - bet + bonus).ToString("N0") + " coins, "
                             + bonus.ToString("N0") + " of it from the jackpot!");
+                        zdo.Set(KeyLast, playerName + ": WIN +" + (payout - bet + bonus));
                     }
                 }
                 // Net for the player including the jackpot share; a loss passes minus the bet.
