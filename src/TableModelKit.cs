@@ -153,9 +153,9 @@ namespace NorvaDor
             if (sprites != null)
             {
                 Material mat = new Material(sprites);
-                // With the unshaded shader, both colour arguments are ignored and a fixed warm
-                // tint is used. Only the lit fallback respects color and emission.
-                mat.color = new Color(1f, 0.82f, 0.4f);
+                // With the unshaded shader, only color is used and emission is ignored. Only the
+                // lit fallback respects emission.
+                mat.color = color;
                 return mat;
             }
             Material material = Make(color, null, 0.3f, 0f);
@@ -207,9 +207,9 @@ namespace NorvaDor
                     texture.SetPixel(x, y, new Color(value, value, value, 1f));
                 }
             }
-            // Clamp here overrides the tiling that the pattern is built for, so UVs outside 0..1
-            // stretch the edge pixels rather than repeat.
-            texture.wrapMode = TextureWrapMode.Clamp;
+            // Repeat keeps the tiling that the pattern is built for, so UVs outside 0..1
+            // repeat the pattern rather than stretch the edge pixels.
+            texture.wrapMode = TextureWrapMode.Repeat;
             // Apply uploads the SetPixel writes and builds mipmaps. Without it, the texture shows
             // its initial contents.
             texture.Apply();
@@ -230,7 +230,7 @@ namespace NorvaDor
                     texture.SetPixel(x, y, new Color(value, value, value, 1f));
                 }
             }
-            texture.wrapMode = TextureWrapMode.Clamp;
+            texture.wrapMode = TextureWrapMode.Repeat;
             texture.Apply();
             return texture;
         }
@@ -256,7 +256,7 @@ namespace NorvaDor
                     texture.SetPixel(x, y, new Color(value, value, value, 1f));
                 }
             }
-            texture.wrapMode = TextureWrapMode.Clamp;
+            texture.wrapMode = TextureWrapMode.Repeat;
             texture.Apply();
             return texture;
         }
