@@ -90,7 +90,7 @@ namespace NorvaDor
             var hover = look != null ? look.GetHoverObject() : null;
             // Walks up from the hovered collider to this table's root, so hovering another table's
             // machine never matches.
-            for (var t = hover != null ? hover.transform : null; t != null && t != transform; t = t.parent)
+            for (var t = hover != null && hover.transform.IsChildOf(transform) ? hover.transform : null; t != null && t != transform; t = t.parent)
                 if (t.name.StartsWith("PokerMachine", StringComparison.Ordinal))
                     return Mathf.Clamp(t.name[t.name.Length - 1] - '0', 0, Machines - 1);
             return -1;
