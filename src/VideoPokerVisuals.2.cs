@@ -167,7 +167,13 @@ namespace NorvaDor
             winMask[machine] = 0; // a fresh hand ends the wash
             if (hand == null)
             {
-                for (int c = 0; c < HandSize; c++) Show(At(machine, c), -1); // new game, cards face down
+                for (int c = 0; c < HandSize; c++) // new game, cards face down
+                {
+                    int slot = At(machine, c);
+                    turnAt[slot * 2] = turnAt[slot * 2 + 1] = -1f; // drop flips still queued from the last hand
+                    if (cards[slot] != null) cards[slot].transform.localScale = size[slot];
+                    Show(slot, -1);
+                }
                 return;
             }
             float done = now;
