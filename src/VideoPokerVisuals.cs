@@ -314,7 +314,7 @@ namespace NorvaDor
             {
                 // Anything a third queue would overwrite is settled instead.
                 Show(slot, turnTo[slot * 2 + 1]);
-                cards[slot].transform.localScale = size[slot];
+                if (cards[slot] != null) { cards[slot].transform.localScale = size[slot]; }
                 turnAt[slot * 2] = turnAt[slot * 2 + 1] = -1f;
                 second = 0;
             }
