@@ -117,7 +117,10 @@ namespace NorvaDor
             // With no local player the check is skipped and the cabinet always animates.
             if (player != null && (player.transform.position - transform.position).sqrMagnitude > ActiveRange *
                 ActiveRange)
+            {
+                shownInitial = false;
                 return;
+            }
 
             var zdo = nview.GetZDO();
             // A state of 1 means a spin is running. Every other value, including an absent key,
@@ -126,8 +129,8 @@ namespace NorvaDor
             bool spinningNow = zdo.GetInt("slots_state", 0) == 1;
 
             // Only the edges start and end a spin, so a peer that arrives mid-spin starts the
-            // animation from its own clock. Before the first spin, an idle machine is posed once
-            // from the stored result.
+            // animation from its own clock. Before the first spin, and after coming back into
+            // range, an idle machine is posed once from the stored result.
             if (spinningNow && !spinning)
                 BeginSpin(zdo);
             else if (!spinningNow && spinning)
