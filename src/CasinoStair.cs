@@ -17,7 +17,7 @@ namespace NorvaDor
         /// <summary>
         /// This is null when no child is named LandingName; with several, the last one found wins.
         /// </summary>
-        internal Vector3? LandingPoint => landing != null ? landing.position : (Vector3?)null;
+        internal Vector3? LandingPoint => landing != null ? landing.position : null;
 
         private void Awake()
         {

@@ -204,7 +204,7 @@ namespace NorvaDor
 
         private void Deposit(Player player, long amount)
         {
-            int amt = (int)Math.Min(amount, (long)CoinUtil.Count(player));
+            int amt = (int)Math.Min(amount, CoinUtil.Count(player));
             if (amt <= 0 || !CoinUtil.TryTake(player, amt))
             {
                 player.Message(MessageHud.MessageType.Center, "You have no coins to deposit.");

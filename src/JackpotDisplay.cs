@@ -80,8 +80,8 @@ namespace NorvaDor
       for (int i = 0; i < MaxChars; i++)
       {
         bool lit = i < shownText.Length;
-        if (front[i] != null) ((Renderer)front[i]).enabled = lit;
-        if (back[i] != null) ((Renderer)back[i]).enabled = lit;
+        if (front[i] != null) front[i].enabled = lit;
+        if (back[i] != null) back[i].enabled = lit;
         if (!lit) continue;
         bool small = i >= dot;
         float step = Step(shownText, i, small);

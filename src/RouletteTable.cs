@@ -321,7 +321,7 @@ namespace NorvaDor
             {
                 if (table == null || Zdo == null || player == null || player != Player.m_localPlayer || player.IsDead()) { return false; }
                 if (Zdo.GetInt(KeyState, 0) == 1) { return false; }
-                if ((((Component)player).transform.position - ((Component)table).transform.position).sqrMagnitude > 25f) { return false; }
+                if ((player.transform.position - table.transform.position).sqrMagnitude > 25f) { return false; }
                 if (CasinoPlugin.RequireSeated.Value && !player.IsSitting() && !player.IsAttached()) { return false; }
                 return true;
             }

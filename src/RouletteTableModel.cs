@@ -195,8 +195,8 @@ namespace NorvaDor
                 TableModelKit.Part(root, "LanternRoof", PrimitiveType.Cube,
                     new Vector3(lanternX, baseY + 0.4775f, lanternZ), new Vector3(0.14f, 0.025f, 0.14f), Vector3.zero, steel);
             }
-            ((UnityEngine.Component)TableModelKit.AddLight(root, "TableLight",
-                new Vector3(0.3f, 1.7f, 0f), new Color(1f, 0.74f, 0.42f), 5.5f, 1.6f)).gameObject
+            TableModelKit.AddLight(root, "TableLight",
+                new Vector3(0.3f, 1.7f, 0f), new Color(1f, 0.74f, 0.42f), 5.5f, 1.6f).gameObject
                 .AddComponent<CandleFlicker>();
 
             // Behaviour

@@ -188,7 +188,7 @@ namespace NorvaDor
 
         public void PlayOneShot(Component source, object clip, float volume)
         {
-            try { playOneShot.Invoke(source, new[] { clip, (object)volume }); }
+            try { playOneShot.Invoke(source, new[] { clip, volume }); }
             catch (Exception e)
             {
                 CasinoPlugin.Log.LogWarning("Could not play a jingle: " + e.Message);

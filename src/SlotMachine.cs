@@ -82,7 +82,7 @@ namespace NorvaDor
         {
             get
             {
-                bool valid = nview != (ZNetView) null && nview.IsValid();
+                bool valid = nview != null && nview.IsValid();
                 // Falls back to 10, matching ParseBets' fallback for an empty list.
                 if (!valid) return 10;
                 return ParseBets(nview.GetZDO().GetString(KeyBets, "10")).Max();
@@ -96,12 +96,12 @@ namespace NorvaDor
         /// In hundredths of a coin, as <see cref="HouseBank.PotHundredths"/>. Reads the floor's
         /// shared bank when there is one, the global pot otherwise.
         /// </summary>
-        private long JackpotHundredths => Bank != (HouseBank) null ? Bank.PotHundredths : GlobalJackpot.Value;
+        private long JackpotHundredths => Bank != null ? Bank.PotHundredths : GlobalJackpot.Value;
 
         /// <summary>Into the floor's bank when there is one, the global pot elsewhere.</summary>
         internal void AddToJackpot(long hundredths)
         {
-            if (Bank != (HouseBank) null) Bank.AddPot(hundredths);
+            if (Bank != null) Bank.AddPot(hundredths);
             else GlobalJackpot.Add(hundredths);
         }
 
@@ -204,8 +204,8 @@ namespace NorvaDor
                     },
                     i => "Betting " + bets[i].ToString("N0") + " coins a spin.   Jackpot at that"
                         + " bet: " + JackpotAt(bets[i]).ToString("N0"),
-                    () => (Object) player != (Object) null
-                          && (Object) player == (Object) Player.m_localPlayer
+                    () => player != null
+                          && player == Player.m_localPlayer
                           && !player.IsDead()
                           && (player.transform.position - transform.position).sqrMagnitude
                               <= 25f);
@@ -236,7 +236,7 @@ namespace NorvaDor
         private void Update()
         {
             // Only the owner runs spins; other clients just render the ZDO.
-            if (nview == (ZNetView) null || !nview.IsValid() || !nview.IsOwner()) return;
+            if (nview == null || !nview.IsValid() || !nview.IsOwner()) return;
             ZDO zdo = nview.GetZDO();
 
             if (!spinning)
@@ -347,7 +347,7 @@ namespace NorvaDor
                     int big = ParseBets(zdo.GetString(KeyBets, "10")).Max();
                     long pot = JackpotHundredths;
                     // Capped at int.MaxValue because PayBonus takes an int.
-                    bonus = Math.Min((long) int.MaxValue, pot * bet / Math.Max(bet, big) / 100);
+                    bonus = Math.Min(int.MaxValue, pot * bet / Math.Max(bet, big) / 100);
                     if (bonus > 0)
                     {
                         // At the largest bet the whole pot is emptied, including the hundredths

@@ -82,9 +82,9 @@ namespace NorvaDor
                             // runs from 0.85 to 1.10. Clamp stops any channel above 231
                             // overflowing.
                             float bevel = 0.85f + 0.25f * edge;
-                            pixels[i + 0] = (byte)Clamp(colour[0] * bevel);
-                            pixels[i + 1] = (byte)Clamp(colour[1] * bevel);
-                            pixels[i + 2] = (byte)Clamp(colour[2] * bevel);
+                            pixels[i + 0] = Clamp(colour[0] * bevel);
+                            pixels[i + 1] = Clamp(colour[1] * bevel);
+                            pixels[i + 2] = Clamp(colour[2] * bevel);
                             pixels[i + 3] = GlassAlpha;
                             // The pane pixel is already complete, so the shared opaque write below
                             // is skipped.
