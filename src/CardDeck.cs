@@ -25,13 +25,13 @@ namespace NorvaDor
                     return material;
                 }
 
-                // The atlas comes back as 1024×1260 BGRA bytes, four per texel; the loop reads
-                // bgra[p], bgra[p+1], bgra[p+2] straight into r, g, b and forces alpha to 255, so
+                // The atlas comes back as 1024×1260 RGBA bytes, four per texel; the loop reads
+                // rgba[p], rgba[p+1], rgba[p+2] straight into r, g, b and forces alpha to 255, so
                 // the card faces are always opaque.
-                byte[] bgra = CardPainter.PaintAtlas();
+                byte[] rgba = CardPainter.PaintAtlas();
                 // The atlas's rows run top-down and Unity's run bottom-up, so the rows are flipped while copying.
-                int width = 1024;
-                int height = 1260;
+                int width = CardPainter.Width;
+                int height = CardPainter.Height;
                 Color32[] pixels = new Color32[width * height];
                 for (int y = 0; y < height; y++)
                 {
@@ -40,7 +40,7 @@ namespace NorvaDor
                     int p = (height - 1 - y) * width * 4;
                     for (int x = 0; x < width; x++)
                     {
-                        pixels[y * width + x] = new Color32(bgra[p], bgra[p + 1], bgra[p + 2], 255);
+                        pixels[y * width + x] = new Color32(rgba[p], rgba[p + 1], rgba[p + 2], 255);
                         p += 4;
                     }
                 }
@@ -64,9 +64,9 @@ namespace NorvaDor
         /// </summary>
         private static Mesh MeshFor(int card)
         {
-            if (card < 0 || card >= 52)
+            if (card < 0 || card >= CardPainter.Back)
             {
-                card = 52;
+                card = CardPainter.Back;
             }
 
             Mesh mesh;
@@ -78,7 +78,7 @@ namespace NorvaDor
             }
 
             Rect uv = Cell(card);
-            Rect backUv = Cell(52);
+            Rect backUv = Cell(CardPainter.Back);
             // Face and back sit 0.002 apart, so neither fights the other in the depth buffer and
             // the back is seen from below.
             float y = HalfThickness;
@@ -115,14 +115,14 @@ namespace NorvaDor
         {
             // Eight cells per row of 128×180 texels: card 10 is column 2, row 1, so x runs from
             // 257.5 to 382.5 texels out of 1024.
-            int col = card % 8;
-            int row = card / 8;
-            float x0 = (col * 128 + 1.5f) / 1024f;
-            float x1 = ((col + 1) * 128 - 1.5f) / 1024f;
+            int col = card % CardPainter.Cols;
+            int row = card / CardPainter.Cols;
+            float x0 = (col * CardPainter.CellW + 1.5f) / CardPainter.Width;
+            float x1 = ((col + 1) * CardPainter.CellW - 1.5f) / CardPainter.Width;
             // V is flipped because atlas rows count top-down; row 0 ends at the top, where y1 = 1
             // - 1.5/1260.
-            float y1 = 1f - (row * 180 + 1.5f) / 1260f;
-            float y0 = 1f - ((row + 1) * 180 - 1.5f) / 1260f;
+            float y1 = 1f - (row * CardPainter.CellH + 1.5f) / CardPainter.Height;
+            float y0 = 1f - ((row + 1) * CardPainter.CellH - 1.5f) / CardPainter.Height;
             return Rect.MinMaxRect(x0, y0, x1, y1);
         }
 
@@ -148,9 +148,9 @@ namespace NorvaDor
         /// </summary>
         private static Mesh ScreenMeshFor(int card)
         {
-            if (card < 0 || card >= 52)
+            if (card < 0 || card >= CardPainter.Back)
             {
-                card = 52;
+                card = CardPainter.Back;
             }
 
             Mesh mesh;
