@@ -15,6 +15,19 @@ namespace NorvaDor
         public static bool LocalIsAdmin => SynchronizationManager.Instance != null && SynchronizationManager.Instance.PlayerIsAdmin;
 
         /// <summary>
+        /// The player on a connection is an Admin. Only the server keeps the admin list, so elsewhere only this computer's own player is known to be one.
+        /// </summary>
+        public static bool PeerIsAdmin(long peer)
+        {
+            if (peer == ZNet.GetUID())
+            {
+                return LocalIsAdmin;
+            }
+            ZNetPeer other = ZNet.instance != null && ZNet.instance.IsServer() ? ZNet.instance.GetPeer(peer) : null;
+            return other != null && other.m_socket != null && ZNet.instance.IsAdmin(other.m_socket.GetHostName());
+        }
+
+        /// <summary>
         /// The Valheim player id of the player on a connection, 0 if there is none
         /// </summary>
         public static long PlayerIdOfPeer(long peer)

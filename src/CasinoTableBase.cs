@@ -305,7 +305,7 @@ namespace NorvaDor
             {
                 return;
             }
-            if (!admin && CasinoAccess.PlayerIdOfPeer(sender) != Creator)
+            if (!CasinoAccess.PeerIsAdmin(sender) && CasinoAccess.PlayerIdOfPeer(sender) != Creator)
             {
                 return;
             }

@@ -223,7 +223,7 @@ namespace NorvaDor
         private void RPC_Withdraw(long sender, long amount, bool admin)
         {
             if (!nview.IsOwner()) return;
-            if (!admin && CasinoAccess.PlayerIdOfPeer(sender) != Creator) return; // only the crafter, unless an admin
+            if (!CasinoAccess.PeerIsAdmin(sender) && CasinoAccess.PlayerIdOfPeer(sender) != Creator) return; // only the crafter, unless an admin
 
             long give = Math.Min(amount, Available);
             if (give <= 0)
