@@ -105,13 +105,9 @@ namespace NorvaDor
             {
                 return;
             }
-            if (sender != ZNet.GetUID())
+            if (sender != ZNet.GetUID() && !CasinoAccess.PeerIsAdmin(sender))
             {
-                ZNetPeer peer = ZNet.instance.GetPeer(sender);
-                if (peer == null || peer.m_socket == null || !ZNet.instance.IsAdmin(peer.m_socket.GetHostName()))
-                {
-                    return;
-                }
+                return;
             }
             list.Clear();
             Changed();
